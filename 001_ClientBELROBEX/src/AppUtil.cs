@@ -1,7 +1,6 @@
 using System;
 using System.Configuration;
 using System.Windows.Forms;
-using XFrame.DbHelper;
 using XFrame.Util;
 
 namespace Client.BELROBEX
@@ -106,14 +105,13 @@ namespace Client.BELROBEX
         {
             try
             {
-                // The in-memory setting is changed first so the running process sees the value
-                // even if saving the file fails.
-                ConfigurationManager.AppSettings[key] = value;
                 System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
                 // The key must already exist in the exe's config file; otherwise Settings[key] is
                 // null, this line throws, and the exception is logged and rethrown.
                 config.AppSettings.Settings[key].Value = value;
                 config.Save();
+                // The saved section is read again so the running process sees the new value.
+                ConfigurationManager.RefreshSection("appSettings");
                 return true;
             }
             catch (Exception ex)

@@ -10,7 +10,6 @@ using Stimulsoft.Report;
 using Zenberex.BelreMex.Contract.Data;
 using XFrame.Data;
 using XFrame.Util;
-using XFrame.Web;
 using XFrame.Json;
 
 namespace Client.BELROBEX

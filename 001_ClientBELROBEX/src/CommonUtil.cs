@@ -82,7 +82,7 @@ namespace Client.BELROBEX
         /// <param name="log">日志信息</param>
         /// <param name="action">发生日志的action</param>
         /// <returns></returns>
-        public static bool WriteServerLog(string log, string action, Exception ex, params string[] parameter)
+        public static bool WriteServerLog(string log, string action, Exception ex = null, params string[] parameter)
         {
             bool flag = true;
 

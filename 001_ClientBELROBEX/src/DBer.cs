@@ -1,8 +1,6 @@
-using QPYun.Service.Utils;
 using System;
 using System.Windows.Forms;
 using System.IO;
-using XFrame.Log;
 using System.Data;
 using System.Data.SQLite;
 

@@ -5,7 +5,6 @@ using System.IO;
 
 using BelreMex.Service.Utils;
 using Zenberex.BelreMex.Contract.Data;
-using Zenberex.BelreMex.Contract.Action;
 using XFrame.Json;
 
 namespace Client.BELROBEX

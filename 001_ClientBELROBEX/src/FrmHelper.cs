@@ -15,7 +15,7 @@ using System.ServiceProcess;
 using System.Windows.Forms;
 using System.IO;
 using System.Net.NetworkInformation;
-using XFrame;
+using Util = XFrame.Util;
 
 
 namespace Client.BELROBEX

@@ -4,8 +4,7 @@ using System.Data;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using Xparts.QPYun.Contract.Data;
-using Xparts.QPYun.Contract;
+using Zenberex.BelreMex.Contract.Data;
 using XFrame.Data;
 using XFrame.Util;
 using System.Configuration;
@@ -20,7 +19,7 @@ namespace Client.BELROBEX.BLL
         /// <param name="StrWhere">单号 or id</param>
         public DataTable GetBarCodeMasterInFo(string TypeID,string StrWhere)
         {
-            QPYunERPServerCaller call = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);//新加入AppUtil.BarCodeSoaUrl连接Soa
+            BelreMexERPServerCaller call = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);//新加入AppUtil.BarCodeSoaUrl连接Soa
             RequestPacket mRequest = new RequestPacket("GetBarCodeMaster");
             mRequest.SetParameter("typeid", TypeID);
             mRequest.SetParameter("strwhere", StrWhere);
@@ -35,7 +34,7 @@ namespace Client.BELROBEX.BLL
         /// <param name="StrWhere">单号 or id</param>
         public DataTable GetBarCodeDetailInFo(string TypeID, string StrWhere)
         {
-            QPYunERPServerCaller call = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);//新加入AppUtil.BarCodeSoaUrl连接Soa
+            BelreMexERPServerCaller call = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);//新加入AppUtil.BarCodeSoaUrl连接Soa
             RequestPacket mRequest = new RequestPacket("GetBarCodeDetail");
             mRequest.SetParameter("typeid", TypeID);
             mRequest.SetParameter("strwhere", StrWhere);
@@ -49,7 +48,7 @@ namespace Client.BELROBEX.BLL
         /// <param name="userCode">用户CODE</param>
         public DataTable GetBindsChainInFo(string userCode)
         {
-            QPYunERPServerCaller call = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);//新加入AppUtil.BarCodeSoaUrl连接Soa
+            BelreMexERPServerCaller call = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);//新加入AppUtil.BarCodeSoaUrl连接Soa
             RequestPacket mRequest = new RequestPacket("BindsChainInFo");
             mRequest.SetParameter("usercode", userCode);
             ResponsePacket mResult = call.Entrance(mRequest);
@@ -61,7 +60,7 @@ namespace Client.BELROBEX.BLL
         /// </summary>
         public DataTable CheckUser(string userName, string userPassWord)
         {
-            QPYunERPServerCaller call = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);//新加入AppUtil.BarCodeSoaUrl连接Soa
+            BelreMexERPServerCaller call = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);//新加入AppUtil.BarCodeSoaUrl连接Soa
             RequestPacket mRequest = new RequestPacket("GetLoginCheck");
             mRequest.SetParameter("username", userName);
             mRequest.SetParameter("userpasscode", userPassWord);
@@ -75,7 +74,7 @@ namespace Client.BELROBEX.BLL
         /// <param name="billType">单据大类1零售 2批发</param>
         public DataTable GetReportStyle(string billType)
         {
-            QPYunERPServerCaller call = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);//新加入AppUtil.BarCodeSoaUrl连接Soa
+            BelreMexERPServerCaller call = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);//新加入AppUtil.BarCodeSoaUrl连接Soa
             RequestPacket mRequest = new RequestPacket("PrintAction.GetPrintStyle");
             mRequest.SetParameter("bill_type", billType);
             mRequest.SetParameter("rentid", AppUtil.RentId);
@@ -162,7 +161,7 @@ namespace Client.BELROBEX.BLL
                     {
                         AppUtil.BarCodeSoaUrl = ConfigurationManager.AppSettings["PRINT.SOA.URL"];
                     }
-                    QPYunERPServerCaller call2 = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
+                    BelreMexERPServerCaller call2 = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
                     RequestPacket Request2 = new RequestPacket("GetLoginPrintIsUrlSoa") { };
                     Request2.SetParameter("isUrl", 1);
                     ResponsePacket Result2 = call2.Entrance(Request2);
@@ -183,7 +182,7 @@ namespace Client.BELROBEX.BLL
         public static ArrayList BindTextList(string tag, string keyword)
         {
             ArrayList result = new ArrayList();
-            QPYunERPServerCaller call = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);//新加入AppUtil.BarCodeSoaUrl连接Soa
+            BelreMexERPServerCaller call = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);//新加入AppUtil.BarCodeSoaUrl连接Soa
             RequestPacket mRequest = new RequestPacket("");
             mRequest.Pager = new Pager() { PageIndex = 1, PageSize = 20 };
             mRequest.Version = 3;
@@ -333,7 +332,7 @@ namespace Client.BELROBEX.BLL
         }
         public DataTable GetRoute()
         {
-            QPYunERPServerCaller call = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
+            BelreMexERPServerCaller call = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
             RequestPacket mRequest = new RequestPacket("GetRoute");
             mRequest.SetParameter("chainid", AppUtil.ChainId);
             mRequest.SetParameter("rentid", AppUtil.RentId);
@@ -342,7 +341,7 @@ namespace Client.BELROBEX.BLL
         }
         public DataTable GetStore()
         {
-            QPYunERPServerCaller call = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
+            BelreMexERPServerCaller call = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
             RequestPacket mRequest = new RequestPacket("GetAllStore");
             mRequest.SetParameter("chainid", AppUtil.ChainId);
             mRequest.SetParameter("rentid", AppUtil.RentId);
@@ -352,7 +351,7 @@ namespace Client.BELROBEX.BLL
         }
         public DataTable GetReturnInfo(string begin, string end, string customer, string docno, string routeid, string store)
         {
-            QPYunERPServerCaller call = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
+            BelreMexERPServerCaller call = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
             RequestPacket mRequest = new RequestPacket("GetReturnInfo");
             mRequest.SetParameter("customerid", customer);
             mRequest.SetParameter("begindate", begin);
@@ -367,7 +366,7 @@ namespace Client.BELROBEX.BLL
         }
         public ResponsePacket GetPrintStyles(string isView, string TypeID, string flag = "3")
         {
-            QPYunERPServerCaller call = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
+            BelreMexERPServerCaller call = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
             RequestPacket mRequest = new RequestPacket("");
             mRequest.Action = "PrintAction.GetPrintStyleList";
             mRequest.Version = 3;
@@ -388,7 +387,7 @@ namespace Client.BELROBEX.BLL
         /// </summary>
         public ResponsePacket PrintStyleOperation(string action, string typeid, string printerNamer, string rdlcid, string reportname, string rguid, byte[] filedata, int isdefault,string isview="")
         {
-            QPYunERPServerCaller call = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
+            BelreMexERPServerCaller call = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
             RequestPacket mRequest = new RequestPacket("");
             mRequest.Action = "PrintAction.PrintStyleOperation";
             mRequest.Version = 3;
@@ -451,7 +450,7 @@ namespace Client.BELROBEX.BLL
         /// </summary>
         public ResponsePacket RemoteMacSet(int styleId, string pname, string mac)
         {
-            QPYunERPServerCaller call = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
+            BelreMexERPServerCaller call = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
             RequestPacket mRequest = new RequestPacket("");
             mRequest.Action = "PrintAction.PrintStyleOperation";
             mRequest.Version = 3;
@@ -476,7 +475,7 @@ namespace Client.BELROBEX.BLL
         /// <param name="styleId">样式ID</param>
         public ResponsePacket EditStylePictureDefault(int styleId)
         {
-            QPYunERPServerCaller call = new QPYunERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
+            BelreMexERPServerCaller call = new BelreMexERPServerCaller(AppUtil.RentId, AppUtil.BarCodeSoaUrl);
             RequestPacket mRequest = new RequestPacket("");
             mRequest.Action = "PrintAction.EditStylePictureDefault";
             mRequest.Version = 3;

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using BelreMex.Service.Utils;
-using XFrame;
 using XFrame.Data;
 using XFrame.Util;
 using Zenberex.BelreMex.Contract.Data;
 using System.Data;
+using Client.BELROBEX.Forms.Common;
 
 namespace Client.BELROBEX.BLL
 {

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using XFrame.Data;
-using XFrame.DbHelper;
 using XFrame.Util;
 using Newtonsoft.Json.Linq;
 using XFrame.Json;
-using Xparts.QPYun.Contract.Data;
+using Zenberex.BelreMex.Contract.Data;
+using Client.BELROBEX.Helpers;
 
 namespace Client.BELROBEX.CC301
 {
@@ -24,7 +24,7 @@ namespace Client.BELROBEX.CC301
         public static DataTable GetCustomerInfo(string phone, int rentId, int chainId, int userId, ref string userName)
         {
             userName = string.Empty;
-            QPYunERPServerCaller cbll = new QPYunERPServerCaller(rentId,AppUtil.BarCodeSoaUrl);
+            BelreMexERPServerCaller cbll = new BelreMexERPServerCaller(rentId,AppUtil.BarCodeSoaUrl);
             RequestPacket rp = new RequestPacket("CustomerAction.GetCustomerAndLinkman");
             rp.SetParameter("rentId", rentId);
             rp.SetParameter("chainId", chainId);

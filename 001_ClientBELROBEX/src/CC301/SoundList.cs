@@ -4,10 +4,8 @@ using System.Windows.Forms;
 using Client.BELROBEX;
 using Client.BELROBEX.BLL;
 using Client.BELROBEX.Helpers;
-using Utils;
 using Client.BELROBEX.Forms;
 using Client.BELROBEX.Controls;
-using XFrame.Entities;
 using XFrame.Util;
 using System.IO;
 

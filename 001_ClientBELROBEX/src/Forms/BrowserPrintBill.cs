@@ -6,13 +6,13 @@ using Stimulsoft.Base.Drawing;
 using Stimulsoft.Report;
 using Stimulsoft.Report.Viewer;
 using System.Xml;
-using Xparts.QPYun.Contract.Data;
+using Zenberex.BelreMex.Contract.Data;
 using System.Data;
 using Newtonsoft.Json.Linq;
 using Client.BELROBEX.BLL;
-using Xparts.QPYun.Contract.Data.Sys;
 using Newtonsoft.Json;
 using XFrame.Util;
+using Client.BELROBEX.Forms.Common;
 
 namespace Client.BELROBEX.Forms
 {

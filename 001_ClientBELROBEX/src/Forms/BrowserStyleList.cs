@@ -5,11 +5,11 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Data;
 using Client.BELROBEX.BLL;
-using Xparts.QPYun.Contract.Data;
-using XFrame.Core;
+using Zenberex.BelreMex.Contract.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using XFrame.Util;
+using Client.BELROBEX.Forms.Common;
 
 namespace Client.BELROBEX.Forms
 {

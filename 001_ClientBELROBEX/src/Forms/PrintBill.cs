@@ -9,7 +9,6 @@
  * and puts each result at the top of a text box.
  */
 using Client.BELROBEX.BLL;
-using QPYun.Service.Wcf;
 using Stimulsoft.Base.Localization;
 using Stimulsoft.Controls.Win.DotNetBar;
 using Stimulsoft.Report;
@@ -18,13 +17,13 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Windows.Forms;
-using Zenberex.QPYun.Contract.Data;
-using XFrame;
+using Zenberex.BelreMex.Contract.Data;
 using XFrame.Util;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Threading;
 using System.Linq;
+using Client.BELROBEX.Forms.Common;
 
 namespace Client.BELROBEX.Forms
 {

@@ -5,17 +5,17 @@ using System.Linq;
 using System.Windows.Forms;
 using Client.BELROBEX.BLL;
 using Client.BELROBEX.Helpers;
-using Zenberex.QPYun.Contract.Data;
+using Zenberex.BelreMex.Contract.Data;
 using Stimulsoft.Report;
 using Stimulsoft.Base.Licenses;
 using Stimulsoft.Base.Forms;
-using XFrame;
 using XFrame.Util;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using Stimulsoft.Report.Design;
 using Stimulsoft.Base.Localization;
 using System.IO;
+using Client.BELROBEX.Forms.Common;
 
 namespace Client.BELROBEX.Forms
 {  
@@ -57,7 +57,7 @@ namespace Client.BELROBEX.Forms
                     }
                     else
                     {
-                        packet = new BLLPrint().GetPrintInfo(BillType, BillId, RdlcId, isShowConfigData: IsView, ParameterId: ParameterId);
+                        packet = new BLLPrint().GetPrintInfo(BillType, BillId, RdlcId, string.Empty, IsView, ParameterId);
                     }
                     
                 }
@@ -182,7 +182,7 @@ namespace Client.BELROBEX.Forms
             byte[] arrOutByte = stiDesignerControl1.Report.SaveToByteArray();
             // The template is saved as bytes together with the report's own guid; on the server
             // the pair (BillType, BillId, RdlcId) selects the record.
-            ResponsePacket packet = new BLLBarCode().PrintStyleOperation(Action, BillType, BillId, RdlcId, textBox1.Text, stiDesignerControl1.Report.ReportGuid, arrOutByte,isView: IsView.ToString());
+            ResponsePacket packet = new BLLBarCode().PrintStyleOperation(Action, BillType, BillId, RdlcId, textBox1.Text, stiDesignerControl1.Report.ReportGuid, arrOutByte, 0, IsView.ToString());
             if (packet.State > 0)
             {
                 if (Action.Equals("add", StringComparison.CurrentCultureIgnoreCase))

@@ -4,8 +4,7 @@ using System.Windows.Forms;
 using Client.BELROBEX.Forms.Common;
 using Client.BELROBEX.BLL;
 using XFrame.Util;
-using Xparts.QPYun.Contract.Common;
-using Xparts.QPYun.Contract.Data;
+using Zenberex.BelreMex.Contract.Data;
 
 namespace Client.BELROBEX.Forms
 {

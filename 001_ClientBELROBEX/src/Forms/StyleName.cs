@@ -5,7 +5,7 @@
  */
 using System;
 using System.Windows.Forms;
-using XFrame;
+using Util = XFrame.Util;
 
 namespace Client.BELROBEX.Forms
 {
