@@ -14,7 +14,7 @@ namespace JalnoVan
             DateTime dateTime = Convert.ToDateTime(dateTimeValue).Subtract(-span);
 
             DateTime dateTime2 = dateTime.AddHours(8);
-            SystemTime systemTime = new SystemTime();
+            Client.BELROBEX.Systemtime systemTime = new Client.BELROBEX.Systemtime();
             systemTime.FromDateTime(dateTime2);
             Win32API.SetLocalTime(ref systemTime);
 

@@ -203,7 +203,7 @@ namespace JalnoVan
                                 string orderNo = StringUtil.StringTruncat(doc_docno, doc_docno.Length - 4, string.Empty);
                                 for (int i = 0; i < orderNo.Length; i++)
                                 {
-                                    titles += orderNo[i] + 44;
+                                    titles += orderNo[i] + ",";
                                 }
                                 title2 += orderNo;
                             }

@@ -86,7 +86,7 @@ namespace JalnoVan
                     RentId = _c.ToInt(Coder.Decrypt(jToken.Value<string>("rentid"))),
                     ChainId = _c.ToInt(Coder.Decrypt(jToken.Value<string>("chainid"))),
                     UserId = _c.ToInt(jToken.Value<string>("userid")),
-                    XpartsId = _c.ToInt(jToken.Value<string>("xid")),
+                    ZenberexId = _c.ToInt(jToken.Value<string>("xid")),
                 };
 
                 BillPrinter.Print(data);

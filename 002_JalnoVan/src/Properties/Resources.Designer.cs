@@ -24,7 +24,7 @@ namespace JalnoVan.Properties
             get => 
                 resourceCulture;
             set => 
-                (resourceCulture = value);
+                resourceCulture = value;
         }
 
         internal static Bitmap avatar =>
