@@ -1,0 +1,62 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace JalnoVan.Tests
+{
+    /// <summary>
+    /// What the tests share: the back-end stand-in (stubs/SoaBackend) on 127.0.0.1:18090, started once
+    /// as its own process, and the test folder.
+    /// </summary>
+    public static class TestEnv
+    {
+        public const int SoaPort = 18090;
+        private static Process soa;
+
+        public static string Dir
+        {
+            get { return AppDomain.CurrentDomain.BaseDirectory; }
+        }
+
+        /// <summary>
+        /// Starts the back-end stand-in unless it already answers.
+        /// </summary>
+        public static void StartSoa()
+        {
+            if (soa != null && !soa.HasExited) return;
+            soa = Process.Start(new ProcessStartInfo("mono", "SoaBackend.exe " + SoaPort)
+            {
+                WorkingDirectory = Dir,
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            soa.OutputDataReceived += (s, e) => { };
+            soa.BeginOutputReadLine();
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => StopSoa();
+            for (int i = 0; i < 100 && !Answers(SoaPort); i++) Thread.Sleep(100);
+        }
+
+        public static void StopSoa()
+        {
+            if (soa != null && !soa.HasExited) soa.Kill();
+            soa = null;
+        }
+
+        public static bool Answers(int port)
+        {
+            try
+            {
+                using (TcpClient client = new TcpClient("127.0.0.1", port)) return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+    }
+}
