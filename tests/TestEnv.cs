@@ -15,7 +15,10 @@ namespace JalnoVan.Tests
     /// </summary>
     public static class TestEnv
     {
-        public const int SoaPort = 18090;
+        /// <summary>
+        /// The port of XunPei.SOA.URL in the tests' App.config.
+        /// </summary>
+        public static readonly int SoaPort = new Uri(System.Configuration.ConfigurationManager.AppSettings["XunPei.SOA.URL"]).Port;
         private static Process soa;
 
         public static string Dir
