@@ -21,6 +21,11 @@ namespace JalnoVan.Tests
         public static readonly int SoaPort = new Uri(System.Configuration.ConfigurationManager.AppSettings["XunPei.SOA.URL"]).Port;
         private static Process soa;
 
+        /// <summary>
+        /// What the stand-in printed: one line per request, with the request's action and parameters.
+        /// </summary>
+        public static readonly System.Collections.Generic.List<string> SoaLog = new System.Collections.Generic.List<string>();
+
         public static string Dir
         {
             get { return AppDomain.CurrentDomain.BaseDirectory; }
@@ -38,7 +43,7 @@ namespace JalnoVan.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             });
-            soa.OutputDataReceived += (s, e) => { };
+            soa.OutputDataReceived += (s, e) => { if (e.Data != null) lock (SoaLog) SoaLog.Add(e.Data); };
             soa.BeginOutputReadLine();
             AppDomain.CurrentDomain.DomainUnload += (s, e) => StopSoa();
             for (int i = 0; i < 100 && !Answers(SoaPort); i++) Thread.Sleep(100);
@@ -46,7 +51,11 @@ namespace JalnoVan.Tests
 
         public static void StopSoa()
         {
-            if (soa != null && !soa.HasExited) soa.Kill();
+            if (soa != null && !soa.HasExited)
+            {
+                soa.Kill();
+                soa.WaitForExit(5000);
+            }
             soa = null;
         }
 
