@@ -37,6 +37,8 @@ start() {
 stop() {
     /etc/init.d/activemq stop >/dev/null || true
     for i in $(seq 30); do port_open || break; sleep 1; done
+    # the stopped java can linger as a zombie; its pid file would keep the init script from starting again
+    rm -f /var/run/activemq/main.pid
     echo "activemq: stopped"
 }
 
