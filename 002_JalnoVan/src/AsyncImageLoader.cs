@@ -200,7 +200,7 @@ namespace JalnoVan
             {
                 Error = e.Error,
                 Cancelled = e.Cancelled,
-                Result = e.Result as ImageLoadResult
+                Result = e.Error == null && !e.Cancelled ? e.Result as ImageLoadResult : null
             });
         }
 
