@@ -395,6 +395,7 @@ namespace Client.BELROBEX.Forms
                     stiViewerControl1.Report = report;
 
                     stiViewerControl1.FirstPage();
+                    stiViewerControl1.Report.Print();
                     DictionaryArgs["isPintNumber"] = "0";
                     if (report.CompiledReport.PrinterSettings.PrintDialogResult == DialogResult.OK)
                     {
