@@ -9,7 +9,7 @@ dotnet build tests/Tests.csproj -nologo -v q || exit 1
 [ -x stubs/activemq/start.sh ] && bash stubs/activemq/start.sh >/dev/null 2>&1
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 out=$(mktemp)
-xvfb-run -a mono "$runner" tests/bin/Debug/net48/JalnoVan.Tests.dll -noshadow -parallel none 2>&1 | tee "$out"
+timeout 2400 xvfb-run -a mono "$runner" tests/bin/Debug/net48/JalnoVan.Tests.dll -noshadow -parallel none 2>&1 | tee "$out"
 summary=$(grep -E "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+" "$out" | tail -1)
 rm -f "$out"
 total=$(sed -E 's/.*Total: ([0-9]+).*/\1/' <<<"$summary")

@@ -42,9 +42,11 @@ namespace JalnoVan.Tests
                 WorkingDirectory = Dir,
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
+                RedirectStandardError = true,
             });
             soa.OutputDataReceived += (s, e) => { if (e.Data != null) lock (SoaLog) SoaLog.Add(e.Data); };
             soa.BeginOutputReadLine();
+            soa.BeginErrorReadLine();
             AppDomain.CurrentDomain.DomainUnload += (s, e) => StopSoa();
             for (int i = 0; i < 100 && !Answers(SoaPort); i++) Thread.Sleep(100);
         }
