@@ -38,7 +38,8 @@ namespace Client.BELROBEX
         /// </summary>
         public static void CheckFile()
         {
-            if (!File.Exists(fileName))
+            // 先读库时 SQLite 会留下一个没有表的空文件，也要建表
+            if (!File.Exists(fileName) || new FileInfo(fileName).Length == 0)
             {
                 SQLiteConnection.CreateFile(fileName);
                 using (SQLiteConnection conn = new SQLiteConnection(connectionStr))

@@ -39,7 +39,7 @@ namespace Client.BELROBEX.CC301
             // beyond them.
             if (e.ColumnIndex > 4)
             {
-                string soundid = XFrame.Util._c.IfNull(this.Dgvlist["SOUNDID", e.RowIndex].Value);
+                string soundid = XFrame.Util._c.IfNull(this.Dgvlist["soundid", e.RowIndex].Value);
                 if (!string.IsNullOrEmpty(soundid))
                 {
 

@@ -84,7 +84,11 @@ namespace Client.BELROBEX.Helpers
         /// </summary>
         public static void sound_play(string file)
         {
-            sound_stop(file);
+            // 同时只放一段：先停掉还在放的(清单的停止只认最后播放的那段)
+            foreach (string playing in new List<string>(players.Keys))
+            {
+                sound_stop(playing);
+            }
             SoundPlayer player = new SoundPlayer(file);
             players[file] = player;
             player.Play();
