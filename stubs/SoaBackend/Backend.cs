@@ -106,6 +106,7 @@ namespace SoaBackend
                 case "LogManageAction.AddClientLog": return Ok("logId", ++logCount);
                 case "LogManageAction.AddClientLogPlus": return Ok("logId", ++logCount);
                 case "DataCoreAction.AddSoundRecord": return AddSoundRecord(r);
+                case "DataCoreAction.GetSoundRecords": return Ok("records", JArray.FromObject(soundRecords).ToString());
                 default: return new ResponsePacket(-1, "未知的action:" + r.Action);
             }
         }
