@@ -32,6 +32,7 @@ namespace JalnoVan
         /// runs.
         /// </summary>
         private static System.Threading.Mutex mutex;
+        private static FileStream lockFile;
 
         private static Action CallServiceComplate;//任务服务完成回调的事件
         private static System.Net.Security.RemoteCertificateValidationCallback remoteCert;//请求接口证书校验，https 如果证书校验失败 或请求失败
@@ -103,7 +104,11 @@ namespace JalnoVan
                 // The instance that gets the named mutex continues; if WaitOne(0) returns false,
                 // another process holds it and this one ends at once with the current exit code.
                 mutex = new System.Threading.Mutex(true, "OnlyRunJalnoVan"); //只能启动一个应用程序实例
-                if (mutex.WaitOne(0, false))  //WaitOne()方法：阻塞当前的线程，直到收到信号
+                // Mono 的命名 Mutex 只在本进程内有效，另锁一个文件来区分进程
+                lockFile = new FileStream(Path.Combine(Path.GetTempPath(), "OnlyRunJalnoVan.lock"), FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite);
+                bool locked = true;
+                try { lockFile.Lock(0, 1); } catch (IOException) { locked = false; }
+                if (mutex.WaitOne(0, false) && locked)  //WaitOne()方法：阻塞当前的线程，直到收到信号
                 {
                 }
                 else
