@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Net;
 using System.Net.NetworkInformation;
 
@@ -14,6 +16,11 @@ namespace JalnoVan
             if (type == PortType.TCP)
             {
                 ipEndPoints = ipGlobalProperties.GetActiveTcpListeners();
+                // Mono 把所有 TCP 连接（含 TIME_WAIT）的本地端点都算作监听，没有远端的才是监听
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    ipEndPoints = ipGlobalProperties.GetActiveTcpConnections().Where(c => c.RemoteEndPoint.Port == 0).Select(c => c.LocalEndPoint).ToArray();
+                }
             }
             else
             {
