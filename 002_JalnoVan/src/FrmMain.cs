@@ -122,7 +122,8 @@ namespace JalnoVan
             };
             Rectangle area = Screen.PrimaryScreen.WorkingArea;
             frmNotice.Location = new Point(area.Right - frmNotice.Width, area.Bottom - frmNotice.Height);
-            GradientPanel title = new GradientPanel(Color.SteelBlue, Color.LightSkyBlue) { Title = "收款通知", Dock = DockStyle.Top, Height = 30 };
+            // 背景透明：标题文字落在渐变上
+            GradientPanel title = new GradientPanel(Color.SteelBlue, Color.LightSkyBlue) { Title = "收款通知", Dock = DockStyle.Top, Height = 30, BackColor = Color.Transparent };
             title.CloseButtonClicked += (s, e) => frmNotice.Close();
             Label lblMessage = new Label() { Text = parts[0], Dock = DockStyle.Fill, Padding = new Padding(10) };
             frmNotice.Controls.Add(lblMessage);
