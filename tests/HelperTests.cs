@@ -210,13 +210,13 @@ namespace JalnoVan.Tests
             {
                 Assert.True(AppUtil.SaveConfig("WriteLine", "1"));
                 Assert.Contains("key=\"WriteLine\" value=\"1\"", File.ReadAllText(file));
-                // AppSettings is not checked: Mono's RefreshSection does nothing, so it keeps the old value.
+                Assert.Equal("1", ConfigurationManager.AppSettings["WriteLine"]);
                 ClosingMessageBoxes(() => Assert.Throws<NullReferenceException>(() => AppUtil.SaveConfig("no.such.key", "1")));
             }
             finally
             {
+                AppUtil.SaveConfig("WriteLine", "0");
                 File.WriteAllBytes(file, saved);
-                ConfigurationManager.RefreshSection("appSettings");
             }
         }
 

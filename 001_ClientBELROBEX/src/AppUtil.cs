@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Reflection;
 using System.Windows.Forms;
 using XFrame.Util;
 
@@ -112,6 +113,9 @@ namespace Client.BELROBEX
                 config.Save();
                 // The saved section is read again so the running process sees the new value.
                 ConfigurationManager.RefreshSection("appSettings");
+                // Mono 的 RefreshSection 不重读文件：丢掉它缓存的配置，下次读取时重新打开
+                object configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.NonPublic | BindingFlags.Static)?.GetValue(null);
+                configSystem?.GetType().GetField("cfg", BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(configSystem, null);
                 return true;
             }
             catch (Exception ex)
