@@ -47,7 +47,13 @@ namespace JalnoVan.Tests
             soa.OutputDataReceived += (s, e) => { if (e.Data != null) lock (SoaLog) SoaLog.Add(e.Data); };
             soa.BeginOutputReadLine();
             soa.BeginErrorReadLine();
-            AppDomain.CurrentDomain.DomainUnload += (s, e) => StopSoa();
+            AppDomain.CurrentDomain.DomainUnload += (s, e) =>
+            {
+                StopSoa();
+                // Mono keeps the spent timers of the HTTP calls until its timer thread wakes; waking it
+                // once here keeps the unload from hanging on them
+                using (new Timer(_ => { }, null, 0, Timeout.Infinite)) Thread.Sleep(200);
+            };
             for (int i = 0; i < 100 && !Answers(SoaPort); i++) Thread.Sleep(100);
         }
 
