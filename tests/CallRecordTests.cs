@@ -206,21 +206,7 @@ namespace JalnoVan.Tests
         /// </summary>
         static string MessageOf(Action action)
         {
-            string message = null;
-            using (Timer closer = new Timer() { Interval = 100 })
-            {
-                closer.Tick += (s, e) =>
-                {
-                    foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                    {
-                        message = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
-                        box.Close();
-                    }
-                };
-                closer.Start();
-                action();
-            }
-            return message;
+            return Ui.ClosingMessageBoxes(action).LastOrDefault();
         }
     }
 }

@@ -33,23 +33,6 @@ namespace JalnoVan.Tests
             return done();
         }
 
-        /// <summary>Runs act while a timer closes each (Mono) message box; returns their texts.</summary>
-        static List<string> ClosingMessageBoxes(Action act)
-        {
-            var texts = new List<string>();
-            using (var t = new System.Windows.Forms.Timer { Interval = 100 })
-            {
-                t.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f =>
-                {
-                    texts.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
-                    f.Close();
-                });
-                t.Start();
-                act();
-            }
-            return texts;
-        }
-
         /// <summary>HttpListener on 127.0.0.1; stops when disposed.</summary>
         static HttpListener Serve(Action<HttpListenerContext> handle, out string url)
         {
@@ -118,7 +101,7 @@ namespace JalnoVan.Tests
             string dir = NewDir();
             FrmHelper.StartProgram("/bin/sh", "-c \"echo ok > " + dir + "/ran.txt\"");
             Assert.True(WaitFor(() => File.Exists(dir + "/ran.txt")));
-            Assert.Equal(new[] { "IM程序启动失败" }, ClosingMessageBoxes(() => FrmHelper.StartProgram(dir + "/none.exe", "x")));
+            Assert.Equal(new[] { "IM程序启动失败" }, Ui.ClosingMessageBoxes(() => FrmHelper.StartProgram(dir + "/none.exe", "x")));
         }
 
         [Fact]
@@ -169,7 +152,7 @@ namespace JalnoVan.Tests
             // The startup folder is the xunit runner's; the tool is put there only for this test.
             string barCode = FrmHelper.CurrPrinterPath.Replace('\\', '/'), outFile = NewDir() + "/args.txt";
             Assert.False(Directory.Exists(barCode));
-            Assert.Equal(new[] { "未能找到条码打印程序！" }, ClosingMessageBoxes(() => FrmHelper.OpenPrinterProcess(new[] { "a" })));
+            Assert.Equal(new[] { "未能找到条码打印程序！" }, Ui.ClosingMessageBoxes(() => FrmHelper.OpenPrinterProcess(new[] { "a" })));
             try
             {
                 Directory.CreateDirectory(barCode);
@@ -193,7 +176,7 @@ namespace JalnoVan.Tests
                 Assert.Equal("42", RegistryHelper.Self.GetRegistry(path, "Copies"));
                 Assert.Equal("", RegistryHelper.Self.GetRegistry(path, ""));
                 bool ok = true;
-                ClosingMessageBoxes(() => ok = RegistryHelper.Self.SetRegistry(path, new Dictionary<string, string> { { "Bad", "abc" } }));
+                Ui.ClosingMessageBoxes(() => ok = RegistryHelper.Self.SetRegistry(path, new Dictionary<string, string> { { "Bad", "abc" } }));
                 Assert.False(ok);
             }
             finally { Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(path, false); }
@@ -211,7 +194,7 @@ namespace JalnoVan.Tests
                 Assert.True(AppUtil.SaveConfig("WriteLine", "1"));
                 Assert.Contains("key=\"WriteLine\" value=\"1\"", File.ReadAllText(file));
                 Assert.Equal("1", ConfigurationManager.AppSettings["WriteLine"]);
-                ClosingMessageBoxes(() => Assert.Throws<NullReferenceException>(() => AppUtil.SaveConfig("no.such.key", "1")));
+                Ui.ClosingMessageBoxes(() => Assert.Throws<NullReferenceException>(() => AppUtil.SaveConfig("no.such.key", "1")));
             }
             finally
             {

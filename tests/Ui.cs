@@ -48,6 +48,23 @@ namespace JalnoVan.Tests
             lock (seen) return new List<string>(seen);
         }
 
+        /// <summary>Runs act while a timer closes each (Mono) message box; returns their texts.</summary>
+        public static List<string> ClosingMessageBoxes(Action act)
+        {
+            var texts = new List<string>();
+            using (var t = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                t.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(f =>
+                {
+                    texts.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+                    f.Close();
+                });
+                t.Start();
+                act();
+            }
+            return texts;
+        }
+
         /// <summary>The open forms (a copy: the UI thread may change them meanwhile).</summary>
         public static Form[] Forms()
         {
