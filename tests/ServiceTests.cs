@@ -197,8 +197,13 @@ namespace JalnoVan.Tests
                 var line = xvfb.StandardOutput.ReadLineAsync();
                 Assert.True(line.Wait(10000) && line.Result != null, "Xvfb did not start");
                 display = ":" + line.Result.Trim();
-                Run("trayer", "--edge top --align left --widthtype pixel --width 100 --heighttype pixel --height 24");
-                Assert.True(WaitFor(() => Tool("xwininfo", "-name panel") != ""), "no tray");
+                // trayer started too early on the new display ends at once: start it again
+                Process trayer = null;
+                Assert.True(WaitFor(() =>
+                {
+                    if (trayer == null || trayer.HasExited) trayer = Run("trayer", "--edge top --align left --widthtype pixel --width 100 --heighttype pixel --height 24");
+                    return Tool("xwininfo", "-name panel") != "";
+                }), "no tray");
             }
             Process service = Run("mono", "JalnoVan.exe");
             service.BeginOutputReadLine();
@@ -225,6 +230,8 @@ namespace JalnoVan.Tests
         {
             return WaitFor(() =>
             {
+                // a menu left open by the try before would take the click
+                Tool("xdotool", "key Escape");
                 Tool("xdotool", "mousemove 12 12 " + click);
                 if (item >= 0)
                 {
