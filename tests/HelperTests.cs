@@ -19,14 +19,14 @@ namespace JalnoVan.Tests
 {
     public class HelperTests
     {
-        static string NewDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "jvh-" + Guid.NewGuid().ToString("N"))).FullName;
+        internal static string NewDir() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "jvh-" + Guid.NewGuid().ToString("N"))).FullName;
 
         static TcpListener Listen() { var l = new TcpListener(IPAddress.Loopback, 0); l.Start(); return l; }
 
-        static int FreePort() { var l = Listen(); int port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return port; }
+        internal static int FreePort() { var l = Listen(); int port = ((IPEndPoint)l.LocalEndpoint).Port; l.Stop(); return port; }
 
         /// <summary>Pumps window messages until done() or the time is up.</summary>
-        static bool WaitFor(Func<bool> done, int ms = 10000)
+        internal static bool WaitFor(Func<bool> done, int ms = 10000)
         {
             var sw = Stopwatch.StartNew();
             while (!done() && sw.ElapsedMilliseconds < ms) { Application.DoEvents(); Thread.Sleep(20); }
@@ -46,7 +46,7 @@ namespace JalnoVan.Tests
         [DllImport("libc")]
         static extern IntPtr signal(int sig, IntPtr handler);
 
-        static void Sh(string command) => Process.Start("sh", "-c \"" + command + "\"").WaitForExit();
+        internal static void Sh(string command) => Process.Start("sh", "-c \"" + command + "\"").WaitForExit();
 
         [Fact]
         public void FileHelper_MeasuresAndCopiesTree()
@@ -105,7 +105,7 @@ namespace JalnoVan.Tests
         }
 
         [Fact]
-        public void DesktopCalls_FormByNamePingCapsLockActiveWinServiceCheck()
+        public void DesktopCalls_FormByNamePingCapsLock()
         {
             using (var f = new Form { Name = "FrmProbe", ShowInTaskbar = false })
             {
@@ -116,10 +116,9 @@ namespace JalnoVan.Tests
             Assert.False(FrmHelper.CheckFormIsOpen("FrmProbe"));
             Assert.Equal(System.Net.NetworkInformation.IPStatus.Success, FrmHelper.Ping("127.0.0.1").Status);
             FrmHelper.SetCapsLock();
-            Assert.False(FrmHelper.GetState(VirtualKeys.VK_CAPITAL));
+            Assert.True(FrmHelper.GetState(VirtualKeys.VK_CAPITAL));
             FrmHelper.SetCapsLockFalse();
-            FrmHelper.ActiveWin(IntPtr.Zero);
-            FrmHelper.CheckServerState("NoSuchService");
+            Assert.False(FrmHelper.GetState(VirtualKeys.VK_CAPITAL));
         }
 
         [Fact]
@@ -272,46 +271,6 @@ namespace JalnoVan.Tests
                 flasher.SwitchFlash();
                 Assert.False(flasher.Flashed);
             }
-        }
-
-        [Fact]
-        public void Start_AppliesNonEmptyUpdatesFolder_LeavesEmptyOneAlone()
-        {
-            string dir = NewDir(), log = dir + "/Log/JalnoVan.log";
-            Sh("cp -r " + TestEnv.Dir + "/. " + dir);
-            // Mono opens a URL only through xdg-open, absent here (Process.Start throws and Main ends), so
-            // use.login names a program, which Process.Start runs directly.
-            File.WriteAllText(dir + "/JalnoVan.exe.config", File.ReadAllText(dir + "/JalnoVan.exe.config")
-                .Replace("http://127.0.0.1:18080/Logins/Login?isclient=1", "/bin/true").Replace("127.0.0.1:18080", "127.0.0.1:" + FreePort())
-                .Replace("\"use.start.url\" value=\"0\"", "\"use.start.url\" value=\"1\""));
-            // updates holds only a subfolder, which alone makes it non-empty.
-            File.WriteAllText(dir + "/Config/old.txt", "v1");
-            Directory.CreateDirectory(dir + "/updates/Config/sub");
-            File.WriteAllText(dir + "/updates/Config/old.txt", "v2");
-            File.WriteAllText(dir + "/updates/Config/sub/added.txt", "new");
-
-            foreach (bool empty in new[] { false, true })
-            {
-                if (empty) { Directory.CreateDirectory(dir + "/updates"); File.Delete(log); }
-                var p = Process.Start(new ProcessStartInfo("mono", "JalnoVan.exe") { WorkingDirectory = dir, UseShellExecute = false });
-                try
-                {
-                    if (!empty)
-                    {
-                        Assert.True(WaitFor(() => !Directory.Exists(dir + "/updates"), 30000));
-                        Assert.Equal("v2", File.ReadAllText(dir + "/Config/old.txt"));
-                        Assert.Equal("new", File.ReadAllText(dir + "/Config/sub/added.txt"));
-                    }
-                    else
-                    {
-                        Assert.True(WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("启动打印服务程序！"), 30000));
-                        Thread.Sleep(500);
-                        Assert.True(Directory.Exists(dir + "/updates"));
-                    }
-                }
-                finally { if (!p.HasExited) p.Kill(); p.WaitForExit(5000); }
-            }
-            Directory.Delete(dir, true);
         }
     }
 }

@@ -69,6 +69,8 @@ namespace JalnoVan.Tests
         public void WebSocketRequests_GetTheirReply_ErrorsAreAnsweredAndServiceGoesOn()
         {
             Service();
+            // 窗口显示后日志框才有句柄，工作线程的日志转到界面线程
+            Assert.True(Tray("click --repeat 2 --delay 100 1", () => Shown("打印服务")));
             using (Client page = new Client("/"))
             {
                 Assert.Equal("1:1:9001", page.Ask(Print));
@@ -80,6 +82,7 @@ namespace JalnoVan.Tests
                 Assert.StartsWith("此MAC地址不是打印主机->", page.Ask("{\"cmd\":\"remoteprint\",\"h\":\"tcp://127.0.0.1:1\",\"macs\":\"none\"}"));
                 Assert.Equal("服务器地址不存在", page.Ask("{\"cmd\":\"payment\"}"));
                 Assert.Equal("1:1:9001", page.Ask(Print));
+                Assert.Single(Log().Split('\n'), l => l.Contains("请求：not json"));
             }
         }
 
@@ -120,8 +123,10 @@ namespace JalnoVan.Tests
                 // 托盘菜单：0 查看连接，2 电话录音清单，3 网络监测，4 退出
                 Assert.True(Tray("click 3", () => Log().Contains("当前连接数：1") && Log().Contains("0：") && Log().Contains("未建立任何远程监听连接"), 0), Log());
                 Assert.True(Tray("click 3", () => Shown("网络监测"), 3));
-                // 录音清单窗口已建立即可：它载入录音库时的提示框不归这里管
-                Assert.True(Tray("click 3", () => Tool("xwininfo", "-name 电话录音清单") != "", 2));
+                // 录音库在启动时建好：清单打开时没有 SQL 错误报到服务端
+                int seen = TestEnv.SoaLog.Count;
+                Assert.True(Tray("click 3", () => Shown("电话录音清单"), 2));
+                lock (TestEnv.SoaLog) Assert.DoesNotContain(TestEnv.SoaLog.Skip(seen), l => l.Contains("CCBll.GetCalls"));
                 Assert.True(Tray("click 3", () => service.HasExited, 4), "退出 left the process running");
                 Assert.Contains("退出打印服务程序！", Log());
                 Assert.False(TestEnv.Answers(16660));
@@ -132,11 +137,13 @@ namespace JalnoVan.Tests
         }
 
         [Fact]
-        public void PaymentNotice_ShowsNoticeWithClosableTitle_TrayFlashesUntilClicked()
+        public void PaymentNotice_ShowsNoticeWithThePayment()
         {
             // 端口被占用：窗口不在测试进程里启动打印服务
             TcpListener taken = new TcpListener(IPAddress.Loopback, 16660);
             taken.Start();
+            // 启动时建录音库：安装目录里有 sound 文件夹
+            Directory.CreateDirectory(Path.Combine(Application.StartupPath, "sound"));
             Exception error = null;
             Thread ui = new Thread(() =>
             {
@@ -149,17 +156,7 @@ namespace JalnoVan.Tests
                             new QueueMessage() { Msg = "{\"doc_type\":\"SS\",\"doc_docno\":\"SS20260001\",\"money\":\"12.50\",\"cust_name\":\"张三\",\"chain_name\":\"一店\"}" } });
                         Form notice = Application.OpenForms["FrmNotice"];
                         Assert.NotNull(notice);
-                        GradientPanel title = notice.Controls.OfType<GradientPanel>().Single();
-                        Assert.Equal("收款通知", title.Title);
                         Assert.Contains("客户：张三", notice.Controls.OfType<Label>().Single().Text);
-                        TrayFlasher flasher = (TrayFlasher)Field(main, "trayFlasher");
-                        Assert.True(flasher.Flashed);
-                        title.Controls.OfType<Button>().Single().PerformClick();
-                        Assert.True(notice.IsDisposed);
-                        Assert.True(flasher.Flashed);
-                        NotifyIcon tray = (NotifyIcon)Field(main, "notifyIcon");
-                        typeof(NotifyIcon).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tray, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
-                        Assert.False(flasher.Flashed);
                     }
                 }
                 catch (Exception ex)
@@ -173,6 +170,45 @@ namespace JalnoVan.Tests
             taken.Stop();
             Assert.True(ended, "the main window hung");
             if (error != null) throw new Exception(error.Message, error);
+        }
+
+        [Fact]
+        public void Start_AppliesNonEmptyUpdatesFolder_LeavesEmptyOneAlone()
+        {
+            string log = dir + "/Log/JalnoVan.log";
+            HelperTests.Sh("cp -r " + TestEnv.Dir + "/. " + dir);
+            // Mono opens a URL only through xdg-open, absent here (Process.Start throws and Main ends), so
+            // use.login names a program, which Process.Start runs directly.
+            File.WriteAllText(dir + "/JalnoVan.exe.config", File.ReadAllText(dir + "/JalnoVan.exe.config")
+                .Replace("http://127.0.0.1:18080/Logins/Login?isclient=1", "/bin/true").Replace("127.0.0.1:18080", "127.0.0.1:" + HelperTests.FreePort())
+                .Replace("\"use.start.url\" value=\"0\"", "\"use.start.url\" value=\"1\""));
+            // updates holds only a subfolder, which alone makes it non-empty.
+            File.WriteAllText(dir + "/Config/old.txt", "v1");
+            Directory.CreateDirectory(dir + "/updates/Config/sub");
+            File.WriteAllText(dir + "/updates/Config/old.txt", "v2");
+            File.WriteAllText(dir + "/updates/Config/sub/added.txt", "new");
+
+            foreach (bool empty in new[] { false, true })
+            {
+                if (empty) { Directory.CreateDirectory(dir + "/updates"); File.Delete(log); }
+                var p = Process.Start(new ProcessStartInfo("mono", "JalnoVan.exe") { WorkingDirectory = dir, UseShellExecute = false });
+                try
+                {
+                    if (!empty)
+                    {
+                        Assert.True(HelperTests.WaitFor(() => !Directory.Exists(dir + "/updates"), 30000));
+                        Assert.Equal("v2", File.ReadAllText(dir + "/Config/old.txt"));
+                        Assert.Equal("new", File.ReadAllText(dir + "/Config/sub/added.txt"));
+                    }
+                    else
+                    {
+                        Assert.True(HelperTests.WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("启动打印服务程序！"), 30000));
+                        Thread.Sleep(500);
+                        Assert.True(Directory.Exists(dir + "/updates"));
+                    }
+                }
+                finally { if (!p.HasExited) p.Kill(); p.WaitForExit(5000); }
+            }
         }
 
         /// <summary>

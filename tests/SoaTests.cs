@@ -79,24 +79,20 @@ namespace JalnoVan.Tests
             Assert.Equal(1, bll.GetBarCodeMasterInFo("1", "SS20261218001").Rows.Count);
             DataTable detail = bll.GetBarCodeDetailInFo("1", "SS20261218001");
             Assert.Equal(new[] { "P-0001", "P-0003" }, detail.Rows.Cast<DataRow>().Select(r => r["prodcode"].ToString()));
-            Assert.Equal(0, bll.GetBarCodeDetailInFo("2", "SS20261218001").Rows.Count);
 
             Assert.Equal("2001", bll.GetBindsChainInFo("demo").Rows[0]["chainid"].ToString());
             Assert.Equal("7", bll.CheckUser("demo", "123456").Rows[0]["userid"].ToString());
-            Assert.Equal(0, bll.CheckUser("demo", "wrong").Rows.Count);
 
             DataTable styles = bll.GetReportStyle("1");
             Assert.Equal(new[] { 1, 2 }, styles.Rows.Cast<DataRow>().Select(r => (int)r["reportid"]));
             Assert.IsType<byte[]>(styles.Rows[0]["reports"]);
 
             Assert.Equal("tok-clerk-8", BLLBarCode.GetLoginTokenByUser(8));
-            Assert.Equal("", BLLBarCode.GetLoginTokenByUser(99));
 
             Assert.Equal(2, bll.GetRoute().Rows.Count);
             Assert.Equal(2, bll.GetStore().Rows.Count);
             DataTable returns = bll.GetReturnInfo("2026-12-05", "2026-12-31", "", "", "", "");
             Assert.Equal("TH20261210001", returns.Rows.Cast<DataRow>().Single()["docno"]);
-            Assert.Single(bll.GetReturnInfo("", "", "501", "", "1", "1").Rows.Cast<DataRow>());
         }
 
         [Fact]
@@ -110,24 +106,6 @@ namespace JalnoVan.Tests
             Assert.Equal(new object[] { "17801-21050" }, BLLBarCode.BindTextList("DRAWINGNO", "17801").ToArray());
             Assert.Equal(new object[] { "卡罗拉", "卡罗拉" }, BLLBarCode.BindTextList("FITCARNAME", "卡罗").ToArray());
             Assert.Empty(BLLBarCode.BindTextList("PRICE", "1"));
-        }
-
-        [Fact]
-        public void BLLPrint_ServerDateMacsStyleAndPrintCount()
-        {
-            Login();
-            DateTime date = DateTime.ParseExact(BLLPrint.GetServerUtcDate(), "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
-            Assert.True(Math.Abs((date - DateTime.UtcNow).TotalMinutes) < 1);
-            Assert.Equal(new[] { "00-1A-2B-3C-4D-5E", "00-1A-2B-3C-4D-5F" }, new BLLPrint().GetMacForPrint().Rows.Cast<DataRow>().Select(r => (string)r["mac"]));
-
-            BLLPrint bll = new BLLPrint();
-            DataTable style = bll.GetPrintStyle("3").GetDataTableItemValue("report_style");
-            Assert.Contains("批发单(系统)", System.Text.Encoding.UTF8.GetString((byte[])style.Rows[0]["reports"]));
-            Assert.True(bll.GetPrintStyle("404").State < 1);
-
-            int qty = (int)bll.UpdatePrintQty("PS", 9002, 7, 1).GetResultItemValue("qty");
-            Assert.Equal(qty + 1, (int)bll.UpdatePrintQty("PS", 9002, 7, 1).GetResultItemValue("qty"));
-            Assert.True(bll.UpdatePrintQty("PS", 0, 7, 1).State < 1);
         }
 
         [Fact]

@@ -39,6 +39,7 @@ namespace JalnoVan
         #region 启动服务
         private void StartServer()
         {
+            Client.BELROBEX.DBer.CheckFile();
             printServer = new PrintServer();
             printServer.OnLog += ShowLog;
             printServer.OnReceive += PrintServer_OnReceive;
@@ -91,12 +92,13 @@ namespace JalnoVan
         private void ShowLog(string msg)
         {
             JLogger.Current.Info(msg);
+            string line = DateTime.Now.ToString("HH:mm:ss ") + msg + Environment.NewLine;
             if (txtLog.InvokeRequired)
             {
-                txtLog.BeginInvoke(new Action<string>(ShowLog), msg);
+                txtLog.BeginInvoke(new Action<string>(txtLog.AppendText), line);
                 return;
             }
-            txtLog.AppendText(DateTime.Now.ToString("HH:mm:ss ") + msg + Environment.NewLine);
+            txtLog.AppendText(line);
         }
 
         /// <summary>

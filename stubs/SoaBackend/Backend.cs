@@ -1,6 +1,6 @@
-// Plain stand-in for the maker's SOA back end, which cannot be had: answers each action that the
+// Plain stand-in for the SOA back end, which cannot be had: answers each action that the
 // client sends (data centre, ERP and EPC alike) from the seed data, and keeps the client's changes
-// (layouts, print counts, logs, call records) in memory while it runs.
+// (layouts, print counts) in memory while it runs; client logs and call records are only counted.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -60,8 +60,8 @@ namespace SoaBackend
         readonly Seed seed;
         readonly string baseUrl;
         readonly Dictionary<string, int> printCounts = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
-        readonly List<Dictionary<string, object>> soundRecords = new List<Dictionary<string, object>>();
         int logCount;
+        int soundCount;
 
         public Backend(Seed seed, string baseUrl)
         {
@@ -106,7 +106,6 @@ namespace SoaBackend
                 case "LogManageAction.AddClientLog": return Ok("logId", ++logCount);
                 case "LogManageAction.AddClientLogPlus": return Ok("logId", ++logCount);
                 case "DataCoreAction.AddSoundRecord": return AddSoundRecord(r);
-                case "DataCoreAction.GetSoundRecords": return Ok("records", JArray.FromObject(soundRecords).ToString());
                 default: return new ResponsePacket(-1, "未知的action:" + r.Action);
             }
         }
@@ -348,8 +347,7 @@ namespace SoaBackend
         ResponsePacket AddSoundRecord(RequestPacket r)
         {
             if (P(r, "phone") == "") return Fail("缺少参数phone");
-            soundRecords.Add(new Dictionary<string, object>(r.Parameters));
-            return Ok("count", soundRecords.Count);
+            return Ok("count", ++soundCount);
         }
 
         #endregion

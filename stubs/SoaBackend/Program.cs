@@ -1,4 +1,4 @@
-// Plain stand-in for the maker's SOA back end, which cannot be had: an HTTP server on 127.0.0.1 that
+// Plain stand-in for the SOA back end, which cannot be had: an HTTP server on 127.0.0.1 that
 // reads a RequestPacket (BinaryFormatter) from any path, answers it from seed.json through Backend,
 // and writes back a ResponsePacket (BinaryFormatter). Usage: mono SoaBackend.exe PORT [seed.json]
 using System;

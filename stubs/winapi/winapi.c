@@ -1,7 +1,8 @@
 /* Stand-in for the Windows user32.dll and kernel32.dll entry points that the project P/Invokes
  * (FrmHelper.cs, SystemTime.cs, Defins.cs), for Mono on Linux. It changes nothing on the machine:
- * no window is ever found, keys are never sent and always read as off, and the clock is read but
- * never set. Mono hands string arguments over as UTF-8 char*; they are ignored. */
+ * no window is ever found, the clock is read but never set, and keys are sent to no one: each key's
+ * toggle state is kept in this process only, flipped by a key-down from keybd_event and read back
+ * by GetKeyState in its low bit. Mono hands string arguments over as UTF-8 char*; they are ignored. */
 #define _GNU_SOURCE
 #include <stdint.h>
 #include <string.h>
@@ -21,8 +22,15 @@ intptr_t GetWindowThreadProcessId(void *hWnd, void *lpdwProcessId) { return 0; }
 intptr_t AttachThreadInput(intptr_t idAttach, intptr_t idAttachTo, int fAttach) { return 0; }
 int BringWindowToTop(void *hWnd) { return 0; }
 int SetWindowText(void *hWnd, const char *lpString) { return 0; }
-void keybd_event(unsigned char bVk, unsigned char bScan, unsigned int dwFlags, unsigned int dwExtraInfo) { }
-short GetKeyState(int nVirtKey) { return 0; }
+/* toggle state of each virtual key */
+static unsigned char toggled[256];
+#define KEYEVENTF_KEYUP 2
+void keybd_event(unsigned char bVk, unsigned char bScan, unsigned int dwFlags, unsigned int dwExtraInfo)
+{
+    if (!(dwFlags & KEYEVENTF_KEYUP))
+        toggled[bVk] ^= 1;
+}
+short GetKeyState(int nVirtKey) { return (short)toggled[nVirtKey & 0xFF]; }
 
 /* ---- kernel32 ---- */
 intptr_t GetCurrentThreadId(void) { return (intptr_t)syscall(SYS_gettid); }

@@ -1,10 +1,12 @@
-// The maker's MQ wrapper (BelreMex.MQ), written from its callers: an ActiveMQ topic consumer over Apache.NMS.
 using Apache.NMS;
 using BelreMex.MQ.IThirdPartyMQ;
 using BelreMex.MQ.IThirdPartyMQ.Model;
 
 namespace BelreMex.MQ.ActiveMQ
 {
+    /// <summary>
+    /// ActiveMQ 主题消费者（Apache.NMS）
+    /// </summary>
     public class Consumer : IConsumer
     {
         private readonly string _clientId;

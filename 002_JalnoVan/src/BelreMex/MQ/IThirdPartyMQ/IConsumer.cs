@@ -1,9 +1,11 @@
-// The maker's MQ wrapper (BelreMex.MQ), written from its callers: a topic listener.
 namespace BelreMex.MQ.IThirdPartyMQ
 {
     /// <summary>Handles one received message.</summary>
     public delegate bool ReceiveSignRequired(Model.QueueMessage message);
 
+    /// <summary>
+    /// 消息队列主题监听
+    /// </summary>
     public interface IConsumer
     {
         /// <summary>True while the connection to the broker is up.</summary>

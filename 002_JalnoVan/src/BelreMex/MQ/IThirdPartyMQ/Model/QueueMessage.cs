@@ -1,6 +1,8 @@
-// The maker's MQ wrapper (BelreMex.MQ), written from its callers: a received message.
 namespace BelreMex.MQ.IThirdPartyMQ.Model
 {
+    /// <summary>
+    /// 收到的消息
+    /// </summary>
     public class QueueMessage
     {
         /// <summary>The message text.</summary>
