@@ -10,11 +10,9 @@ using Client.BELROBEX;
 using Client.BELROBEX.BLL;
 using Client.BELROBEX.CC301;
 using Client.BELROBEX.Controls;
-using Client.BELROBEX.Helpers;
 using NAudio.Wave;
 using Newtonsoft.Json.Linq;
 using Xunit;
-using Zenberex.BelreMex.Contract.Data;
 
 namespace JalnoVan.Tests
 {
