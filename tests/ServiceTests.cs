@@ -1,4 +1,4 @@
-using System;
+﻿using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -154,9 +154,11 @@ namespace JalnoVan.Tests
                         object payment = Field(main, "paymentNotification");
                         payment.GetType().GetMethod("OnReceive", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(payment, new object[] {
                             new QueueMessage() { Msg = "{\"doc_type\":\"SS\",\"doc_docno\":\"SS20260001\",\"money\":\"12.50\",\"cust_name\":\"张三\",\"chain_name\":\"一店\"}" } });
-                        Form notice = Application.OpenForms["FrmNotice"];
-                        Assert.NotNull(notice);
-                        Assert.Contains("客户：张三", notice.Controls.OfType<Label>().Single().Text);
+                        using (Form notice = Application.OpenForms["FrmNotice"])
+                        {
+                            Assert.NotNull(notice);
+                            Assert.Contains("客户：张三", notice.Controls.OfType<Label>().Single().Text);
+                        }
                     }
                 }
                 catch (Exception ex)
