@@ -111,6 +111,13 @@ namespace JalnoVan.Tests
             CCBll.SoundsPost();
             Assert.Empty(SavedRecords(from, 0));
             CCBll.Uploading = 0;
+            // 录音上传失败：这条不提交，留到下一次
+            string blocked = Path.Combine(Bucket, "sounds", "1001");
+            if (Directory.Exists(blocked)) Directory.Delete(blocked, true);
+            File.WriteAllText(blocked, "");
+            CCBll.SoundsPost();
+            File.Delete(blocked);
+            Assert.Single(DBer.ExecuteDatable("select * from SoundList where UPSTATE=0").Rows.Cast<DataRow>());
             CCBll.SoundsPost();
             DataTable rows = DBer.ExecuteDatable("select * from SoundList order by PHONE");
             Assert.Equal(new object[] { 1L, "2", 1L, "0" }, Cells(rows.Rows[0], "UPSTATE,LENTIME").Concat(Cells(rows.Rows[1], "UPSTATE,LENTIME")));
@@ -141,6 +148,7 @@ namespace JalnoVan.Tests
             Assert.Equal(png, File.ReadAllBytes(Path.Combine(Bucket, image.Substring(PublicHost.Length))));
             string doc = uploader.Upload("doc/", "b.txt", "备注", "text/plain", new MemoryStream(png));
             Assert.Matches("^" + PublicHost + "doc/[0-9a-f]{32}\\.txt$", doc);
+            Assert.Matches("^" + PublicHost + "[0-9a-f]{32}\\.txt$", uploader.Upload("", "b.txt", "备注", "text/plain", new MemoryStream(png)));
             string wav = WriteWav("oss.wav", 1);
             Assert.Equal(PublicHost + "sounds/1001/2001/c.wav", uploader.SoundUpLoad("/1001/2001/c.wav", wav));
             Assert.True(File.Exists(Path.Combine(Bucket, "sounds/1001/2001/c.wav")));

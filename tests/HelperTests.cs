@@ -150,6 +150,7 @@ namespace JalnoVan.Tests
         {
             // The startup folder is the xunit runner's; the tool is put there only for this test.
             string barCode = FrmHelper.CurrPrinterPath.Replace('\\', '/'), outFile = NewDir() + "/args.txt";
+            string up = Path.GetFullPath(Path.Combine(Application.StartupPath, "../../BarCode"));
             Assert.False(Directory.Exists(barCode));
             Assert.Equal(new[] { "未能找到条码打印程序！" }, Ui.ClosingMessageBoxes(() => FrmHelper.OpenPrinterProcess(new[] { "a" })));
             try
@@ -161,8 +162,15 @@ namespace JalnoVan.Tests
                 Assert.True(WaitFor(() => File.Exists(outFile) && File.ReadAllLines(outFile).Length == 2));
                 Assert.Equal(new[] { "3 -p job 7", barCode.TrimEnd('/') }, File.ReadAllLines(outFile));
                 Assert.Throws<NullReferenceException>(() => FrmHelper.OpenPrinterProcess(null));
+
+                // 启动目录下没有时用上两级目录里的
+                Directory.Move(barCode, up);
+                File.Delete(outFile);
+                Assert.Empty(Ui.ClosingMessageBoxes(() => FrmHelper.OpenPrinterProcess(new[] { "b" })));
+                Assert.True(WaitFor(() => File.Exists(outFile) && File.ReadAllLines(outFile).Length == 2));
+                Assert.Equal(new[] { "1 b", up }, File.ReadAllLines(outFile));
             }
-            finally { Directory.Delete(barCode, true); }
+            finally { foreach (string d in new[] { barCode, up }) if (Directory.Exists(d)) Directory.Delete(d, true); }
         }
 
         [Fact]

@@ -60,11 +60,11 @@ namespace JalnoVan.Tests
             // isview 0 没有查询条件(parameterid)只提示，不打开列表
             bool opened = true;
             string message = null;
-            Screen.Run(() => Record.Exception(() => Service("tok-demo-7", "1", "0")) + "", s =>
+            Assert.Equal("0:1:9001", Screen.Run(() => Service("tok-demo-7", "1", "0"), s =>
             {
                 message = s.Answer();
                 opened = s.Appears<StyleList>();
-            });
+            }));
             Assert.Equal("请先查询！", message);
             Assert.False(opened);
 
@@ -239,7 +239,8 @@ namespace JalnoVan.Tests
             }));
             Assert.Equal(new[] { "1|页面系统样式|否|系统样式|", "2|页面本店样式|是|私有样式|网页" }, rows);
             Assert.Equal(new[] { "系统样式不允许删除！", "操作成功", "操作成功" }, messages);
-            Assert.Equal(new[] { "1|销售单(系统)|是", "11|页面本店样式-副本|否", "12|页面新增|否" }, stored);
+            // 改名后列表从后端重取，复制的是新名字
+            Assert.Equal(new[] { "1|销售单(系统)|是", "11|页面改名-副本|否", "12|页面新增|否" }, stored);
             Assert.Contains("Template first line: StiReport template", print);
         }
 

@@ -113,7 +113,8 @@ namespace JalnoVan.Tests
             int printedOnCancel = -1;
             string[] files = Request(Ss9001, new { ispopup = 0, confirm = 1 }, f =>
             {
-                if (f.Text == "Print") return cancelled ? Ui.Click(f, "OK") : (cancelled = Ui.Click(f, "Cancel"));
+                // 预览的打印按钮：对话框里选 2 份
+                if (f.Text == "Print") return cancelled ? Ui.All(f).OfType<NumericUpDown>().Any(n => { Ui.Do(f, () => n.Value = 2); return true; }) && Ui.Click(f, "OK") : (cancelled = Ui.Click(f, "Cancel"));
                 if (!cancelled || Ui.Forms().Any(d => d.Text == "Print")) return false;
                 if (!clicked) { printedOnCancel = Printed().Length; clicked = Ui.Click(f, "Print"); return false; }
                 if (Printed().Length == 0) return false;
@@ -121,7 +122,7 @@ namespace JalnoVan.Tests
                 return true;
             });
             Assert.Equal(0, printedOnCancel);
-            Assert.Single(files);
+            Assert.Contains("Copies: 2\n", Assert.Single(files));
             Assert.Equal("1:SS:9001", reply);
             Assert.Equal(3, seen.Count);
         }

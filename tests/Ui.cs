@@ -93,7 +93,7 @@ namespace JalnoVan.Tests
             catch (Exception) { }
         }
 
-        static IEnumerable<Control> All(Control parent)
+        internal static IEnumerable<Control> All(Control parent)
         {
             foreach (Control c in parent.Controls.Cast<Control>().ToArray())
             {

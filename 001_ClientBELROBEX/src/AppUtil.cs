@@ -134,6 +134,6 @@ namespace Client.BELROBEX
         VK_NUMLOCK = 0x90,
         VK_SCROLL = 0x91,
         VK_CAPITAL = 0x14,
-        VK_A = 0x3e,
+        VK_A = 0x41,
     }
 }

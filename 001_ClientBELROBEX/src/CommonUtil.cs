@@ -84,7 +84,7 @@ namespace Client.BELROBEX
         /// <returns></returns>
         public static bool WriteServerLog(string log, string action, Exception ex = null, params string[] parameter)
         {
-            bool flag = true;
+            bool flag = false;
 
             JLogger.Current.Error(log, ex);
 
@@ -471,7 +471,7 @@ namespace Client.BELROBEX
                 filePath = filePath.Remove(filePath.Length - 1);
             }
             fileName = Coder.GenerateUniqueCode() + "." + FileUtil.GetExtName(fileName);
-            filePath = string.Format("{0}/{1}", filePath.TrimStart('/'), fileName);
+            filePath = string.Format("{0}/{1}", filePath, fileName).TrimStart('/');
 
             try
             {
@@ -546,7 +546,8 @@ namespace Client.BELROBEX
             else
             {
                 //处理过程 如果url不为空 需要 去除域名信息 再进行删除 
-                string path = url.ToLower().Replace(string.Format(@"https://{0}.oss-cn-qingdao.aliyuncs.com/", Bucket).ToLower(), "");
+                string host = string.Format(@"https://{0}.oss-cn-qingdao.aliyuncs.com/", Bucket);
+                string path = url.StartsWith(host, StringComparison.OrdinalIgnoreCase) ? url.Substring(host.Length) : url;
 
                 if (path.Length == url.Length)  //说明不是阿里云机制的图片
                 {
@@ -589,7 +590,7 @@ namespace Client.BELROBEX
 
             fileName = Coder.GenerateUniqueCode() + "." + FileUtil.GetExtName(fileName);
 
-            filePath = string.Format("{0}/{1}", filePath, fileName);
+            filePath = string.Format("{0}/{1}", filePath, fileName).TrimStart('/');
 
             try
             {

@@ -61,6 +61,8 @@ namespace Client.BELROBEX
                     SQLiteCommand cmd = conn.CreateCommand();
                     cmd.CommandText = sql;
                     SQLiteDataReader reader = cmd.ExecuteReader();
+                    reader.Close();
+                    cmd.Dispose();
                 }
             }
         }

@@ -131,7 +131,10 @@ namespace Client.BELROBEX
                     for (int i = 0; i < directionName.Length; i++)
                     {
                         System.IO.Directory.GetDirectories(sourcePath + "\\" + System.IO.Path.GetFileName(directionName[i]));
-                        CopyFilesToNew(sourcePath + "\\" + Path.GetFileName(directionName[i]), savePath + "\\" + Path.GetFileName(directionName[i]));
+                        if (!CopyFilesToNew(sourcePath + "\\" + Path.GetFileName(directionName[i]), savePath + "\\" + Path.GetFileName(directionName[i])))
+                        {
+                            return false;
+                        }
                     }
                 }
             }

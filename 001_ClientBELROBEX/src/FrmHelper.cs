@@ -266,10 +266,10 @@ namespace Client.BELROBEX
             {
                 string barCodePath = string.Empty, barCodeDir = string.Empty;
                 // Looks first for BarCode\BarCode.exe under the startup directory, then under the
-                // directory resolved from the startup path plus ..\..\. The first file that exists
+                // directory two levels above the startup directory. The first file that exists
                 // wins, and its folder becomes the working directory.
                 var barCodePath1 = CurrAppStartupPath + "BarCode\\BarCode.exe";
-                var dirInfo = new DirectoryInfo(string.Format("{0}..\\..\\", Application.StartupPath));
+                var dirInfo = new DirectoryInfo(string.Format("{0}..\\..\\", CurrAppStartupPath));
                 var barCodePath2 = dirInfo.FullName + "BarCode\\BarCode.exe";
                 if (File.Exists(barCodePath1))
                 {
@@ -314,12 +314,13 @@ namespace Client.BELROBEX
                 }
                 // Shell execution is turned off so that CreateNoWindow applies. The working
                 // directory is the tool's own BarCode folder rather than the client's. The started
-                // tool is left running and never waited for.
+                // tool is left running and never waited for; only its handle is released.
                 info.UseShellExecute = false;
                 info.CreateNoWindow = true;
                 info.WorkingDirectory = barCodeDir;
                 proc.StartInfo = info;
                 proc.Start();
+                proc.Dispose();
             }
             catch (Exception ex)
             {

@@ -42,6 +42,7 @@ namespace Client.BELROBEX
                 if (key != null)
                 {
                     strVal = XFrame.Util._c.IfNull(key.GetValue(name, ""));
+                    key.Close();
                     localMachine.Close();
                 }
             }
@@ -78,6 +79,7 @@ namespace Client.BELROBEX
                     // number or the write throws and false is returned.
                     key.SetValue(k, keys[k],RegistryValueKind.DWord);
                 }
+                key.Close();
                 localMachine.Close();
             }
             catch (Exception ex)

@@ -290,11 +290,12 @@ namespace JalnoVan
             try
             {
                 // Any positive isweb picks the browser layout list. Either list is shown modally
-                // only when IsLogin is true, and it is disposed in both cases.
+                // only when IsLogin is true and it did not close itself while being built (print
+                // flag without a parameter id), and it is disposed in all cases.
                 if (_c.ToInt(frmArgs["isweb"]) > 0)
                 {
                     Client.BELROBEX.Forms.BrowserStyleList frmStyleList = new Client.BELROBEX.Forms.BrowserStyleList(args);
-                    if (frmStyleList.IsLogin)
+                    if (frmStyleList.IsLogin && !frmStyleList.IsDisposed)
                     {
                         frmStyleList.ShowInTaskbar = true;
                         FrmHelper.ActiveWin(frmStyleList.Handle);
@@ -305,7 +306,7 @@ namespace JalnoVan
                 else
                 {
                     Client.BELROBEX.Forms.StyleList frmStyleList = new Client.BELROBEX.Forms.StyleList(args);
-                    if (frmStyleList.IsLogin)
+                    if (frmStyleList.IsLogin && !frmStyleList.IsDisposed)
                     {
                         frmStyleList.ShowInTaskbar = true;
                         FrmHelper.ActiveWin(frmStyleList.Handle);

@@ -238,11 +238,16 @@ namespace Client.BELROBEX.CC301
                                 {
                                     //上传到阿里云
                                     uploadurl = UploadFile(local, row["RENT"].IfNull(), row["CHAIN"].IfNull(), row["NGUID"].IfNull() + ".wav");
+                                    //上传失败时不提交，UPSTATE 仍为0，下次重传
+                                    if (string.IsNullOrEmpty(uploadurl))
+                                    {
+                                        continue;
+                                    }
                                     time = CCHelper.GetMusicTime(local);
                                 }
                             }
-                            // The record is posted even when the recording is missing or the
-                            // upload failed, in which case url is empty and lentime stays "0".
+                            // The record is posted even when the recording is missing, in which
+                            // case url is empty and lentime stays "0".
                             Dictionary<string, string> dic = new Dictionary<string, string>();
                             dic["rentid"] = row["RENT"].IfNull();
                             dic["chainId"] = row["CHAIN"].IfNull();

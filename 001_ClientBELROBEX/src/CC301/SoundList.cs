@@ -36,8 +36,8 @@ namespace Client.BELROBEX.CC301
         void Dgvlist_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
             // Indexes 0 to 4 are the text columns; only the play and stop button columns lie
-            // beyond them.
-            if (e.ColumnIndex > 4)
+            // beyond them. A header click arrives with row index -1 and is ignored.
+            if (e.ColumnIndex > 4 && e.RowIndex >= 0)
             {
                 string soundid = XFrame.Util._c.IfNull(this.Dgvlist["soundid", e.RowIndex].Value);
                 if (!string.IsNullOrEmpty(soundid))

@@ -399,11 +399,11 @@ namespace Client.BELROBEX.Forms
                     DictionaryArgs["isPintNumber"] = "0";
                     if (report.CompiledReport.PrinterSettings.PrintDialogResult == DialogResult.OK)
                     {
-                        if (_c.ToInt(DictionaryArgs["confirm"]) == 1)
+                        if (_c.ToInt(GetDictionaryValue(DictionaryArgs, "confirm")) == 1)
                         {
-                            if (_c.ToString(DictionaryArgs["billtype"]) == "SS")
+                            if (_c.ToString(GetDictionaryValue(DictionaryArgs, "billtype")) == "SS")
                             {
-                                ResponsePacket resultNew = new BLLPrint().UpdatePrintQty(_c.ToString(DictionaryArgs["billtype"]), _c.ToInt(DictionaryArgs["id"]), _c.ToInt(DictionaryArgs["userid"]), IsView);
+                                ResponsePacket resultNew = new BLLPrint().UpdatePrintQty(_c.ToString(GetDictionaryValue(DictionaryArgs, "billtype")), _c.ToInt(GetDictionaryValue(DictionaryArgs, "id")), _c.ToInt(GetDictionaryValue(DictionaryArgs, "userid")), IsView);
                                 if (resultNew.State == ResultState.Success)
                                 {
                                     //打印确认成功

@@ -26,6 +26,11 @@ namespace Client.BELROBEX.Forms
 
         public string rdlcstyle { get; set; }
 
+        /// <summary>
+        /// 列表是否已绑定过一次
+        /// </summary>
+        private bool IsBound { get; set; }
+
 
         public BrowserStyleList(FrmArgs args)
             : base(args)
@@ -100,11 +105,11 @@ namespace Client.BELROBEX.Forms
                 }
             }
 
-            // In view mode 3 the ids come from parameterid, and flagid, read after moduleid, wins
-            // when both are present. This runs after decryption, so these values are used as
-            // passed.
+            // In view mode 3 the id comes from parameterid, and flagid (as decrypted above), read
+            // after moduleid, wins when both are present.
             if (XFrame.Util._c.ToInt(IsView) == 3)
             {
+                string flagType = BillType;
                 BillId = ParameterId = XFrame.Util._c.IfNull(args.GetKeyValue("parameterid"));
                 if (!string.IsNullOrWhiteSpace(args.GetKeyValue("moduleid")))
                 {
@@ -112,7 +117,7 @@ namespace Client.BELROBEX.Forms
                 }
                 if (!string.IsNullOrWhiteSpace(args.GetKeyValue("flagid")))
                 {
-                    BillType = args.GetKeyValue("flagid");
+                    BillType = flagType;
                 }
             }
         }
@@ -128,6 +133,12 @@ namespace Client.BELROBEX.Forms
             reader = new StringReader(rdlcstyle);
             reader2 = new XmlTextReader(reader);
             dt.ReadXml(reader2);
+            // 页面传来的 rdlcstyle 只用于首次显示；之后的刷新(增删改后)从服务端重取样式列表
+            if (IsBound)
+            {
+                dt = new BLLBarCode().GetPrintStyles(IsView, BillType, string.IsNullOrEmpty(PrintFlag) ? "3" : PrintFlag).GetResultItemValue("table") as DataTable;
+            }
+            IsBound = true;
             var destDt = new DataTable();
             destDt.Columns.Add(new DataColumn("编号", Type.GetType("System.Int32")));
             destDt.Columns.Add(new DataColumn("报表样式", Type.GetType("System.String")));
@@ -271,6 +282,7 @@ namespace Client.BELROBEX.Forms
             }
             frmEdit.Action = "add";
             frmEdit.ShowDialog();
+            frmEdit.Dispose();
             Bindata();
         }
 
@@ -318,6 +330,7 @@ namespace Client.BELROBEX.Forms
                     }
                     frmEdit.Action = "edit";
                     frmEdit.ShowDialog();
+                    frmEdit.Dispose();
                     Bindata();
                 }
             }
@@ -397,6 +410,7 @@ namespace Client.BELROBEX.Forms
                             Bindata();
                         }
                     }
+                    frmName.Dispose();
                 }
             }
         }
@@ -504,6 +518,7 @@ namespace Client.BELROBEX.Forms
                     CurrentFrmArgs.KeyValues["rdlcid"] = rdlcId;
                     var frm = new PrintBill(CurrentFrmArgs) { ShowPrintDialog = true, IsView = IsView, ParameterId = ParameterId };
                     frm.ShowDialog();
+                    frm.Dispose();
                 }
             }
         }

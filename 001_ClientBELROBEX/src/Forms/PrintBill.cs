@@ -266,13 +266,15 @@ namespace Client.BELROBEX.Forms
                     ButtonItem bt = this.stiViewerControl1.ToolBar.Items[item.Name] as ButtonItem;
                     CopyProperties(bt, newPrint);
                     // The replacement handler shows a plain PrintDialog and, on OK, prints the
-                    // report field without the library's own dialog and records the print. Cancel
-                    // prints nothing.
+                    // report field on the chosen printer with the chosen copies, without the
+                    // library's own dialog, and records the print. Cancel prints nothing.
                     newPrint.Click += (s, a) =>
                     {
                         PrintDialog pd = new PrintDialog();
                         if (pd.ShowDialog() == DialogResult.OK)
                         {
+                            report.CompiledReport.PrinterSettings.PrinterName = pd.PrinterSettings.PrinterName;
+                            report.PrinterSettings.Copies = pd.PrinterSettings.Copies;
                             report.Print(false);
                             this.PrintCountAdd();
                         }
@@ -575,13 +577,12 @@ namespace Client.BELROBEX.Forms
         /// </summary>
         private void PrintCountAdd()
         {
-            // Updates the print count only when the caller passed confirm=1. It then reads
-            // billtype, id and userid directly by key, so those keys must be present or the
-            // indexer throws KeyNotFoundException.
+            // Updates the print count only when the caller passed confirm=1, with billtype, id
+            // and userid as passed (empty or 0 when missing).
             if (_c.ToInt(DictionaryUtil.Get<string>(DictionaryArgs, "confirm")) == 1)
             {
-                var rp = new BLLPrint().UpdatePrintQty(_c.ToString(DictionaryArgs["billtype"])
-                    , _c.ToInt(DictionaryArgs["id"]), _c.ToInt(DictionaryArgs["userid"])
+                var rp = new BLLPrint().UpdatePrintQty(_c.ToString(DictionaryUtil.Get<string>(DictionaryArgs, "billtype"))
+                    , _c.ToInt(DictionaryUtil.Get<string>(DictionaryArgs, "id")), _c.ToInt(DictionaryUtil.Get<string>(DictionaryArgs, "userid"))
                     , _c.ToInt(IsView));
                 // isPintNumber is set to 1 only when the update reports state 1.
                 if (rp.State == 1)
@@ -731,9 +732,11 @@ namespace Client.BELROBEX.Forms
         }
         private void FrmPing_Load(object sender, EventArgs e)
         {
-            // System.Timers.Timer raises Elapsed on a thread-pool thread; with AutoReset it
-            // repeats every 1000 ms until disabled.
+            // Elapsed is raised on this form's thread (SynchronizingObject), so ticks touch the
+            // text box safely and run one after another; with AutoReset it repeats every 1000 ms
+            // until disabled.
             t = new System.Timers.Timer(1000);
+            t.SynchronizingObject = this;
             t.Elapsed += new System.Timers.ElapsedEventHandler(SetPingResult);
             t.AutoReset = true;
             t.Enabled = true;

@@ -216,9 +216,8 @@ namespace Client.BELROBEX.Forms
                 }
 
                 System.IO.MemoryStream ms = new System.IO.MemoryStream(fileData);
-                // OpenOrCreate does not truncate, so a shorter template written over a longer file
-                // keeps the old tail bytes.
-                System.IO.FileStream fop = new System.IO.FileStream(savePath, System.IO.FileMode.OpenOrCreate);
+                // Create truncates an existing file, so a shorter template leaves no old tail bytes.
+                System.IO.FileStream fop = new System.IO.FileStream(savePath, System.IO.FileMode.Create);
                 ms.WriteTo(fop);
                 ms.Close();
                 fop.Close();

@@ -67,11 +67,12 @@ namespace Client.BELROBEX.Forms
                     MessageBox.Show(ex.Message);
                 }
             }
-            // View mode 3 runs after decryption, so it replaces BillId and BillType with the raw,
-            // undecrypted arguments. When both keys are present, "flagid" is applied last and wins
-            // over "moduleid".
+            // View mode 3 runs after decryption: BillId becomes the parameter id as passed, and
+            // BillType the "moduleid" argument, or "flagid" as decrypted above, which wins when
+            // both keys are present.
             if (_c.ToInt(IsView) == 3)
             {
+                string flagType = BillType;
                 BillId = ParameterId = _c.IfNull(args.GetKeyValue("parameterid"));
                 if (!string.IsNullOrWhiteSpace(args.GetKeyValue("moduleid")))
                 {
@@ -79,7 +80,7 @@ namespace Client.BELROBEX.Forms
                 }
                 if (!string.IsNullOrWhiteSpace(args.GetKeyValue("flagid")))
                 {
-                    BillType = args.GetKeyValue("flagid");
+                    BillType = flagType;
                 }
             }
         }
@@ -259,6 +260,7 @@ namespace Client.BELROBEX.Forms
             }
             styleEdit.Action = "add";
             styleEdit.ShowDialog();
+            styleEdit.Dispose();
             // The list reloads after the dialog closes, whatever its result, so layouts saved
             // inside the editor appear.
             Bindata();
@@ -310,6 +312,7 @@ namespace Client.BELROBEX.Forms
             }
             styleEdit.Action = "edit";
             styleEdit.ShowDialog();
+            styleEdit.Dispose();
             Bindata();
         }
 
@@ -383,6 +386,7 @@ namespace Client.BELROBEX.Forms
                     Bindata();
                 }
             }
+            frm.Dispose();
         }
 
         private void btnDefault_Click(object sender, EventArgs e)
@@ -486,6 +490,7 @@ namespace Client.BELROBEX.Forms
             frm.ParameterId = ParameterId;
 
             frm.ShowDialog();
+            frm.Dispose();
         }
      
         private void StyleList_Load(object sender, EventArgs e)
@@ -529,8 +534,8 @@ namespace Client.BELROBEX.Forms
                 if (HasPrinterNameColumn)
                 {
                     printdefault = _c.IfNull((dGridView.CurrentCell.OwningRow.DataBoundItem as DataRowView)["默认打印机"]);
-                    printremote = _c.IfNull((dGridView.CurrentCell.OwningRow.DataBoundItem as DataRowView)["远程打印机"]);
                 }
+                printremote = _c.IfNull((dGridView.CurrentCell.OwningRow.DataBoundItem as DataRowView)["远程打印机"]);
             }
             else
             {
@@ -541,8 +546,8 @@ namespace Client.BELROBEX.Forms
                 if (HasPrinterNameColumn)
                 {
                     printdefault = _c.IfNull((dGridView.SelectedRows[0].DataBoundItem as DataRowView)["默认打印机"]);
-                    printremote = _c.IfNull((dGridView.SelectedRows[0].DataBoundItem as DataRowView)["远程打印机"]);
                 }
+                printremote = _c.IfNull((dGridView.SelectedRows[0].DataBoundItem as DataRowView)["远程打印机"]);
             }
 
             // The id is parsed as an integer here, so an empty or non-numeric id becomes 0 and is
@@ -579,6 +584,7 @@ namespace Client.BELROBEX.Forms
                 }
                 
             }
+            frm.Dispose();
         }
 
 
