@@ -115,6 +115,30 @@ namespace JalnoVan.Tests
         }
 
         [Fact]
+        public void SendMsg_WhilePagesConnectAndClose()
+        {
+            PrintServer server = new PrintServer();
+            server.Start();
+            bool done = false;
+            // 页面不断连上又关闭，同时发消息
+            Thread pages = new Thread(() => { while (!done) try { new Client("/").Dispose(); } catch (Exception) { } });
+            try
+            {
+                using (new Client("/"))
+                {
+                    pages.Start();
+                    for (Stopwatch watch = Stopwatch.StartNew(); watch.Elapsed.TotalSeconds < 5;) server.SendMsg("收款成功");
+                }
+            }
+            finally
+            {
+                done = true;
+                pages.Join();
+                ((IDisposable)typeof(PrintServer).GetField("server", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).Dispose();
+            }
+        }
+
+        [Fact]
         public void TrayMenu_ViewsConnections_OpensPingAndSoundList_ExitEndsTheService_StartAgainServes()
         {
             Process service = Service();

@@ -41,19 +41,22 @@ namespace JalnoVan
                 socket.OnOpen = () =>
                 {
                     this.OpenState = true;
-                    this.Sockets.Add(socket);
+                    lock (_sockets) this.Sockets.Add(socket);
                     Log("连接成功！当前连接数：" + _sockets.Count);
                 };
                 socket.OnClose = () =>
                 {
-                    this.OpenState = false;
-                    this.Sockets.Remove(socket);
+                    lock (_sockets)
+                    {
+                        this.Sockets.Remove(socket);
+                        this.OpenState = this.Sockets.Count > 0;//还有其他连接时仍为已连接
+                    }
                     Log("连接已关闭！");
                 };
                 socket.OnError = (ex) =>
                 {
                     socket.Close();
-                    this.Sockets.Remove(socket);
+                    lock (_sockets) this.Sockets.Remove(socket);
                     Log("服务异常！" + ex.Message);
                     XFrame.Data.JLogger.Current.Error(ex.Message, ex);
                 };
@@ -70,9 +73,12 @@ namespace JalnoVan
             if (this.Sockets == null || this.Sockets.Count == 0) return;
             try
             {
-                for (int i = 0; i < this.Sockets.Count; i++)
+                lock (_sockets)
                 {
-                    this.Log(i + "：" + XFrame.Json.JsonUtil.ObjectToJson(this.Sockets[i].ConnectionInfo.Cookies));
+                    for (int i = 0; i < this.Sockets.Count; i++)
+                    {
+                        this.Log(i + "：" + XFrame.Json.JsonUtil.ObjectToJson(this.Sockets[i].ConnectionInfo.Cookies));
+                    }
                 }
             }
             catch (Exception exp)
@@ -83,21 +89,27 @@ namespace JalnoVan
         public void Close()
         {
             if (this.Sockets == null || this.Sockets.Count == 0) return;
-            for (int i = 0; i < this.Sockets.Count; i++)
+            lock (_sockets)
             {
-                this.Sockets[i].Close();
+                for (int i = 0; i < this.Sockets.Count; i++)
+                {
+                    this.Sockets[i].Close();
+                }
             }
         }
         public void SendMsg(string data)
         {
             this.Log("当前连接数：" + this.Sockets.Count);
             if (this.Sockets == null || this.Sockets.Count == 0) return;
-            foreach (var socket in this.Sockets)
+            lock (_sockets)//连接在服务线程上增删，遍历时锁住
             {
-                if (socket.ConnectionInfo.Path.Contains("isphone"))
+                foreach (var socket in this.Sockets)
                 {
-                    socket.Send(data);
-                    break;
+                    if (socket.ConnectionInfo.Path.Contains("isphone"))
+                    {
+                        socket.Send(data);
+                        break;
+                    }
                 }
             }
         }
