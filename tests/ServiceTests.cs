@@ -237,6 +237,26 @@ namespace JalnoVan.Tests
             }
         }
 
+        [Fact]
+        public void Start_UpdateFileInUse_KeepsUpdatesFolder()
+        {
+            // 更新文件的目标正被本程序打开：复制不了，更新目录留到下次启动
+            string app = Application.StartupPath, update = app + "/updates/inuse.txt";
+            Directory.CreateDirectory(app + "/updates");
+            File.WriteAllText(update, "v2");
+            try
+            {
+                using (new FileStream(app + "/inuse.txt", FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
+                    typeof(FrmMain).Assembly.GetType("JalnoVan.Program").GetMethod("CheckUpdates", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                Assert.True(File.Exists(update), "the update that could not be copied is gone");
+            }
+            finally
+            {
+                if (Directory.Exists(app + "/updates")) Directory.Delete(app + "/updates", true);
+                File.Delete(app + "/inuse.txt");
+            }
+        }
+
         /// <summary>
         /// Starts the service like the README and waits until it serves port 16660.
         /// </summary>

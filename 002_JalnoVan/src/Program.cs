@@ -33,6 +33,7 @@ namespace JalnoVan
         /// </summary>
         private static System.Threading.Mutex mutex;
         private static FileStream lockFile;
+        private static bool copyFailed;//有更新文件复制失败时保留更新目录，下次启动再复制
 
         private static Action CallServiceComplate;//任务服务完成回调的事件
         private static System.Net.Security.RemoteCertificateValidationCallback remoteCert;//请求接口证书校验，https 如果证书校验失败 或请求失败
@@ -172,8 +173,8 @@ namespace JalnoVan
                     var hasFiles = _dir.EnumerateFiles().Any();
                     var hasDirectories = _dir.EnumerateDirectories().Any();
                     // Only an updates folder that holds at least one file or subfolder is copied
-                    // over the application folder and then deleted with its contents; an empty or
-                    // missing folder is left alone.
+                    // over the application folder and then deleted with its contents, unless a file
+                    // could not be copied; an empty or missing folder is left alone.
                     if (hasFiles || hasDirectories)
                     {
                         // 先复制文件
@@ -181,7 +182,7 @@ namespace JalnoVan
                         // 休眠一定时间，否则可能出现引用的情况
                         System.Threading.Thread.SpinWait(500);
                         // 删除缓存目录
-                        _dir.Delete(true);
+                        if (!copyFailed) _dir.Delete(true);
                     }
                 }
             }
@@ -209,13 +210,14 @@ namespace JalnoVan
             foreach (FileInfo fi in source.GetFiles())
             {
                 // A file that cannot be copied is skipped without logging, so the remaining files
-                // are still copied.
+                // are still copied, and the updates folder is kept for the next start.
                 try
                 {
                     fi.CopyTo(Path.Combine(target.ToString(), fi.Name), true);
                 }
                 catch (Exception)
                 {
+                    copyFailed = true;
                 }
             }
 
