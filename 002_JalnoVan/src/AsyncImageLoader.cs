@@ -112,8 +112,9 @@ namespace JalnoVan
         {
             string cacheFile = GetCacheFilePath(imageUrl);
             // Reads the file directly on the calling thread without the worker and returns null
-            // when no file exists.
-            return File.Exists(cacheFile) ? Image.FromFile(cacheFile) : null;
+            // when no file exists. The image is made from the file's bytes, so the file stays
+            // unlocked and ClearCache can delete it.
+            return File.Exists(cacheFile) ? Image.FromStream(new MemoryStream(File.ReadAllBytes(cacheFile))) : null;
         }
 
         /// <summary>
@@ -159,7 +160,7 @@ namespace JalnoVan
             // 优先加载缓存
             if (wasCached)
             {
-                loadedImage = Image.FromFile(cacheFile);
+                loadedImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(cacheFile)));
             }
             else
             {
@@ -170,7 +171,7 @@ namespace JalnoVan
                     // from that file; a failed download or read sends its exception to
                     // OnRunWorkerCompleted as the worker's error.
                     client.DownloadFile(imageUrl, cacheFile);
-                    loadedImage = Image.FromFile(cacheFile);
+                    loadedImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(cacheFile)));
                 }
             }
 
