@@ -20,10 +20,12 @@ namespace JalnoVan
                 {
                     return "";
                 }
-                HttpWebResponse httpWebResponse = httpRequest.GetResponse() as HttpWebResponse;
-                StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream());
-                string value = streamReader.ReadToEnd();
-                return value;
+                using (HttpWebResponse httpWebResponse = httpRequest.GetResponse() as HttpWebResponse)
+                using (StreamReader streamReader = new StreamReader(httpWebResponse.GetResponseStream()))
+                {
+                    string value = streamReader.ReadToEnd();
+                    return value;
+                }
             }
             catch (Exception exp)
             {

@@ -72,14 +72,14 @@ namespace JalnoVan
             }
             else if (billtype.StartsWith("BARCODE_"))
             {
-                // Barcode requests skip the form path. The raw billtype loses its BARCODE_ prefix,
-                // rentid and chainid are decrypted into numbers, and BillPrinter.Print is called,
-                // so "BARCODE_PRODUCT" returns "1:1:PRODUCT".
+                // Barcode requests skip the form path. The raw billtype loses its BARCODE_ prefix
+                // in any case, rentid and chainid are decrypted into numbers, and BillPrinter.Print
+                // is called, so "BARCODE_PRODUCT" returns "1:1:PRODUCT".
                 BillPrinterData data = new BillPrinterData()
                 {
                     XmlDatas = _c.IfNull(jToken.Value<string>("datas")),
                     BillId = _c.ToInt(jToken.Value<string>("id")),
-                    BillType = _c.IfNull(jToken.Value<string>("billtype")).Replace("BARCODE_", ""),
+                    BillType = _c.IfNull(jToken.Value<string>("billtype")).Substring("BARCODE_".Length),
                     LoginToken = _c.IfNull(jToken.Value<string>("token")),
                     PrintNumber = _c.ToInt(jToken.Value<string>("num")),
                     RdlcId = _c.ToInt(jToken.Value<string>("rdlcid")),
@@ -230,16 +230,15 @@ namespace JalnoVan
                 if (_c.ToInt(frmArgs["isweb"]) == 1)
                 {
                     Client.BELROBEX.Forms.BrowserPrintBill frmPrintBill = new Client.BELROBEX.Forms.BrowserPrintBill(args);
-                    // With ispopup 0 the print dialog is shown modally and the form is disposed
-                    // afterwards; any other value prints at once and leaves the form minimized and
-                    // out of the taskbar.
+                    // With ispopup 0 the print dialog is shown modally; any other value prints at
+                    // once with the form minimized and out of the taskbar. The form is disposed
+                    // afterwards in both cases.
                     frmPrintBill.ShowPrintDialog = _c.ToInt(frmArgs["ispopup"]) == 0;
                     if (frmPrintBill.ShowPrintDialog)
                     {
                         frmPrintBill.ShowInTaskbar = true;
                         FrmHelper.ActiveWin(frmPrintBill.Handle);
                         frmPrintBill.ShowDialog();
-                        frmPrintBill.Dispose();
                     }
                     else
                     {
@@ -247,12 +246,13 @@ namespace JalnoVan
                         frmPrintBill.ShowInTaskbar = false;
                         frmPrintBill.WindowState = FormWindowState.Minimized;
                     }
+                    frmPrintBill.Dispose();
                 }
                 else
                 {
                     Client.BELROBEX.Forms.PrintBill frmPrintBill = new Client.BELROBEX.Forms.PrintBill(args);
                     frmPrintBill.ShowPrintDialog = _c.ToInt(frmArgs["ispopup"]) == 0;
-                    // The plain form does nothing unless IsLogin is true.
+                    // The plain form does nothing unless IsLogin is true, and is disposed in every case.
                     if (frmPrintBill.IsLogin)
                     {
                         if (frmPrintBill.ShowPrintDialog)
@@ -260,7 +260,6 @@ namespace JalnoVan
                             frmPrintBill.ShowInTaskbar = true;
                             FrmHelper.ActiveWin(frmPrintBill.Handle);
                             frmPrintBill.ShowDialog();
-                            frmPrintBill.Dispose();
                         }
                         else
                         {
@@ -269,6 +268,7 @@ namespace JalnoVan
                             frmPrintBill.WindowState = FormWindowState.Minimized;
                         }
                     }
+                    frmPrintBill.Dispose();
                 }
             }
             catch (Exception ex)
