@@ -26,6 +26,7 @@ namespace JalnoVan
         private string _host;
         private string _userName;
         private string _passWord;
+        private readonly object _connLock = new object();//异常重连与手动重连不同时进行
         #endregion
 
         #region 公共属性
@@ -140,12 +141,15 @@ namespace JalnoVan
         /// </summary>
         public void RestConn()
         {
-            if (Conn != null)
+            lock (_connLock)
             {
-                //执行关闭操作
-                Conn.CloseConnection();
+                if (Conn != null)
+                {
+                    //执行关闭操作
+                    Conn.CloseConnection();
+                }
+                this.CreateConn();
             }
-            this.CreateConn();
         }
         #endregion
 

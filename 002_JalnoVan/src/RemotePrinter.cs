@@ -47,6 +47,7 @@ namespace JalnoVan
                     else if (cons.ContainsKey(clientName) && !cons[clientName].IsStart)
                     {
                         JLogger.Current.Debug("远程主机打印服务器连接已断开！->" + clientName);
+                        cons[clientName].Conn.CloseConnection();//关闭已断开的旧连接，再建新连接
                     }
 
                     string host = _c.IfNull(jobj.Value<string>("h"));
@@ -144,13 +145,16 @@ namespace JalnoVan
             }
             else
             {
-                foreach (string key in cons.Keys)
+                lock (LockObj)
                 {
-                    RemoteConnection connection = cons[key];
-                    ShowMessage(
-                        String.Format("订阅头:{0},状态:{1},连接次数:{2},主机:{3},ClientId:{4}",
-                        key, connection.IsStart ? "正常" : "异常", connection.RestCount, connection.Host, connection.ClientId)
-                        );
+                    foreach (string key in cons.Keys)
+                    {
+                        RemoteConnection connection = cons[key];
+                        ShowMessage(
+                            String.Format("订阅头:{0},状态:{1},连接次数:{2},主机:{3},ClientId:{4}",
+                            key, connection.IsStart ? "正常" : "异常", connection.RestCount, connection.Host, connection.ClientId)
+                            );
+                    }
                 }
             }
         }
@@ -165,16 +169,19 @@ namespace JalnoVan
                     return;
 
                 }
-                foreach (string key in cons.Keys)
+                lock (LockObj)
                 {
-                    RemoteConnection connection = cons[key];
+                    foreach (string key in cons.Keys)
+                    {
+                        RemoteConnection connection = cons[key];
 
-                    connection.RestConn();
+                        connection.RestConn();
 
-                    ShowMessage(
-                        String.Format("订阅头:{0},状态:{1},连接次数:{2},主机:{3},ClientId:{4}",
-                        key, connection.IsStart ? "正常" : "异常", connection.RestCount, connection.Host, connection.ClientId)
-                        );
+                        ShowMessage(
+                            String.Format("订阅头:{0},状态:{1},连接次数:{2},主机:{3},ClientId:{4}",
+                            key, connection.IsStart ? "正常" : "异常", connection.RestCount, connection.Host, connection.ClientId)
+                            );
+                    }
                 }
             }
             catch (Exception exp)
