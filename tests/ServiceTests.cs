@@ -115,6 +115,30 @@ namespace JalnoVan.Tests
         }
 
         [Fact]
+        public void SendMsg_WhilePagesConnectAndClose()
+        {
+            PrintServer server = new PrintServer();
+            server.Start();
+            bool done = false;
+            // 页面不断连上又关闭，同时发消息
+            Thread pages = new Thread(() => { while (!done) try { new Client("/").Dispose(); } catch (Exception) { } });
+            try
+            {
+                using (new Client("/"))
+                {
+                    pages.Start();
+                    for (Stopwatch watch = Stopwatch.StartNew(); watch.Elapsed.TotalSeconds < 5;) server.SendMsg("收款成功");
+                }
+            }
+            finally
+            {
+                done = true;
+                pages.Join();
+                ((IDisposable)typeof(PrintServer).GetField("server", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).Dispose();
+            }
+        }
+
+        [Fact]
         public void TrayMenu_ViewsConnections_OpensPingAndSoundList_ExitEndsTheService_StartAgainServes()
         {
             Process service = Service();
@@ -210,6 +234,26 @@ namespace JalnoVan.Tests
                     }
                 }
                 finally { if (!p.HasExited) p.Kill(); p.WaitForExit(5000); }
+            }
+        }
+
+        [Fact]
+        public void Start_UpdateFileInUse_KeepsUpdatesFolder()
+        {
+            // 更新文件的目标正被本程序打开：复制不了，更新目录留到下次启动
+            string app = Application.StartupPath, update = app + "/updates/inuse.txt";
+            Directory.CreateDirectory(app + "/updates");
+            File.WriteAllText(update, "v2");
+            try
+            {
+                using (new FileStream(app + "/inuse.txt", FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
+                    typeof(FrmMain).Assembly.GetType("JalnoVan.Program").GetMethod("CheckUpdates", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                Assert.True(File.Exists(update), "the update that could not be copied is gone");
+            }
+            finally
+            {
+                if (Directory.Exists(app + "/updates")) Directory.Delete(app + "/updates", true);
+                File.Delete(app + "/inuse.txt");
             }
         }
 
