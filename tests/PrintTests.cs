@@ -113,8 +113,15 @@ namespace JalnoVan.Tests
             int printedOnCancel = -1;
             string[] files = Request(Ss9001, new { ispopup = 0, confirm = 1 }, f =>
             {
-                // 预览的打印按钮：对话框里选 2 份
-                if (f.Text == "Print") return cancelled ? Ui.All(f).OfType<NumericUpDown>().Any(n => { Ui.Do(f, () => n.Value = 2); return true; }) && Ui.Click(f, "OK") : (cancelled = Ui.Click(f, "Cancel"));
+                if (f.Text == "Print" && cancelled)
+                {
+                    // 预览的打印按钮：对话框里选 2 份
+                    NumericUpDown copies = Ui.All(f).OfType<NumericUpDown>().FirstOrDefault();
+                    if (copies == null) return false;
+                    Ui.Do(f, () => copies.Value = 2);
+                    return Ui.Click(f, "OK");
+                }
+                if (f.Text == "Print") return cancelled = Ui.Click(f, "Cancel");
                 if (!cancelled || Ui.Forms().Any(d => d.Text == "Print")) return false;
                 if (!clicked) { printedOnCancel = Printed().Length; clicked = Ui.Click(f, "Print"); return false; }
                 if (Printed().Length == 0) return false;

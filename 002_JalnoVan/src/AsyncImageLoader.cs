@@ -160,7 +160,7 @@ namespace JalnoVan
             // 优先加载缓存
             if (wasCached)
             {
-                loadedImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(cacheFile)));
+                loadedImage = GetCachedImage(imageUrl);
             }
             else
             {
@@ -171,7 +171,7 @@ namespace JalnoVan
                     // from that file; a failed download or read sends its exception to
                     // OnRunWorkerCompleted as the worker's error.
                     client.DownloadFile(imageUrl, cacheFile);
-                    loadedImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(cacheFile)));
+                    loadedImage = GetCachedImage(imageUrl);
                 }
             }
 

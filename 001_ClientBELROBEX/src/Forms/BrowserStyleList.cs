@@ -26,9 +26,6 @@ namespace Client.BELROBEX.Forms
 
         public string rdlcstyle { get; set; }
 
-        /// <summary>
-        /// 列表是否已绑定过一次
-        /// </summary>
         private bool IsBound { get; set; }
 
 
