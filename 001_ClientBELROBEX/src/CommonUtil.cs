@@ -176,13 +176,13 @@ namespace Client.BELROBEX
         /// <summary>
         /// Pos机日志记录入口
         /// </summary>
-        /// <param name="loginId">最终需要记录到服务器的日志Id</param>
+        /// <param name="logId">最终需要记录到服务器的日志Id</param>
         /// <param name="msg">个人定义的称信息</param>
         /// <param name="eMsg">由Exception对象的Message属性或自动生成的信息组成</param>
         /// <param name="action">方法完整名称 值可能为空</param>
         /// <param name="stackTrace">Exception.StackTrace 值可能为空</param>
         /// <param name="parameters">方法的参数字符串集，以,分割 值可能为空</param>
-        private static void WriteServerLog(string loginId, string msg, string eMsg, string action, string stackTrace, string parameters)
+        private static void WriteServerLog(string logId, string msg, string eMsg, string action, string stackTrace, string parameters)
         {
             try
             {
@@ -196,7 +196,7 @@ namespace Client.BELROBEX
                 packet.SetParameter("ChainId", AppUtil.ChainId);
                 packet.SetParameter("UserId", AppUtil.ErpUserId);
 
-                packet.SetParameter("LogId", loginId);
+                packet.SetParameter("LogId", logId);
 
                 packet.SetParameter("ClientDate", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                 packet.SetParameter("Version", VERSION);
@@ -248,19 +248,19 @@ namespace Client.BELROBEX
 
                 var logId = LogId;    //日志Id信息组合生成
 
-                Action action = () =>
+                Action writeLocalLog = () =>
                 {
                     WriteErrorLog(Msg, ex);
                 };
 
-                Action action1 = () =>
+                Action writeServerLog = () =>
                 {
                     WriteServerLog(logId, Msg, ex.Message, MethodNm, stackTrace, parameterStr);
                 };
 
                 System.Threading.Tasks.ParallelOptions ops = new System.Threading.Tasks.ParallelOptions();
                 ops.MaxDegreeOfParallelism = 2;
-                System.Threading.Tasks.Parallel.Invoke(ops, action, action1); //并发式方式处理写日志
+                System.Threading.Tasks.Parallel.Invoke(ops, writeLocalLog, writeServerLog); //并发式方式处理写日志
 
                 return string.Format("{0}错误码({1})", Msg, logId); //返回前端显示
             }
@@ -395,8 +395,7 @@ namespace Client.BELROBEX
             string str = string.Empty;
             for (int i = 0; i < bt.Length; i++)
             {
-                byte bTemp = bt[i];
-                int bi = (int)bTemp;
+                int bi = bt[i];
                 int s = bi & 0xf;
                 int ss = ((bi >> 4) & 0xf);
 

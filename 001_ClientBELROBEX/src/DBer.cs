@@ -161,9 +161,9 @@ namespace Client.BELROBEX
                     // dataset
                     DataSet frds = new DataSet();
                     SQLiteDataAdapter sda = new SQLiteDataAdapter(sql, conn);
-                    int ss = (pageIndex - 1) * pageSize;
+                    int startRecord = (pageIndex - 1) * pageSize;
                     //把查询出来的数据显示在dataset里
-                    sda.Fill(frds, ss, pageSize, "table");
+                    sda.Fill(frds, startRecord, pageSize, "table");
                     sda.Dispose();
                     if (frds == null || frds.Tables.Count == 0)
                         return null;

@@ -27,16 +27,16 @@ namespace Client.BELROBEX
         /// <returns></returns>
         public ResponsePacket Entrance(RequestPacket request)
         {
-            var calllPr = ServiceCallerFactory.Create(CallerType.Ep, request.ShardId, 3);
-            calllPr.EndPointName = END_POINT_NAME;
-            calllPr.ServiceUrl = ServiceUrl;
+            var caller = ServiceCallerFactory.Create(CallerType.Ep, request.ShardId, 3);
+            caller.EndPointName = END_POINT_NAME;
+            caller.ServiceUrl = ServiceUrl;
 
             if (0 == request.Version)
                 request.Version = 3;
 
             try
             {
-                return calllPr.Entrance(request);
+                return caller.Entrance(request);
             }
             catch (System.TimeoutException timeout)
             {

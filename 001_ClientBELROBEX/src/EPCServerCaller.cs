@@ -37,16 +37,16 @@ namespace Client.BELROBEX
         /// <returns></returns>
         public ResponsePacket Entrance(RequestPacket request)
         {
-            var calllPr = ServiceCallerFactory.Create(CallerType.Ep, 0, 0);
-            calllPr.EndPointName = ServiceUrl.ToLower().Contains("https") ? END_POINT_NAME_HTTPS : END_POINT_NAME;
-            calllPr.ServiceUrl = ServiceUrl;
+            var caller = ServiceCallerFactory.Create(CallerType.Ep, 0, 0);
+            caller.EndPointName = ServiceUrl.ToLower().Contains("https") ? END_POINT_NAME_HTTPS : END_POINT_NAME;
+            caller.ServiceUrl = ServiceUrl;
 
             if (0 == request.Version)
                 request.Version = 3;
 
             try
             {
-                var response = calllPr.Entrance(request);
+                var response = caller.Entrance(request);
 
                 return response;
             }

@@ -33,13 +33,13 @@ namespace Client.BELROBEX
         /// <summary>
         /// 清理N个月前的文件
         /// </summary>
-        public static void ClearCacheFiles(string cachePath, int n)
+        public static void ClearCacheFiles(string cachePath, int months)
         {
             if (!Directory.Exists(cachePath))
             {
                 return;
             }
-            DateTime saveDate = DateTime.Now.AddMonths(-n); //需要保留的文件的最早修改时间
+            DateTime saveDate = DateTime.Now.AddMonths(-months); //需要保留的文件的最早修改时间
             DirectoryInfo folder = new DirectoryInfo(cachePath);            
             foreach (FileInfo file in folder.GetFiles())
             {
@@ -53,7 +53,7 @@ namespace Client.BELROBEX
             {
                 foreach (DirectoryInfo tempF in folders)
                 {
-                    ClearCacheFiles(tempF.FullName, n);
+                    ClearCacheFiles(tempF.FullName, months);
                 }
             }            
         }
@@ -98,7 +98,7 @@ namespace Client.BELROBEX
             }
             catch (Exception ex)
             {
-                Loger.WriteServerLog(string.Format("[删除文件][路径:{0}]异常:", filePath) + ex.Message.ToString(), "FileHelper.DeleteFile", ex);
+                Loger.WriteServerLog(string.Format("[删除文件][路径:{0}]异常:", filePath) + ex.Message, "FileHelper.DeleteFile", ex);
             }            
         }
 
@@ -117,21 +117,21 @@ namespace Client.BELROBEX
             }
             try
             {
-                string[] directionName = System.IO.Directory.GetDirectories(sourcePath);
-                string[] fileName = System.IO.Directory.GetFiles(sourcePath);
-                if (fileName.Length > 0)
+                string[] subDirectories = System.IO.Directory.GetDirectories(sourcePath);
+                string[] files = System.IO.Directory.GetFiles(sourcePath);
+                if (files.Length > 0)
                 {
-                    for (int j = 0; j < fileName.Length; j++)
+                    for (int j = 0; j < files.Length; j++)
                     {
-                        System.IO.File.Copy(sourcePath + "\\" + Path.GetFileName(fileName[j]), savePath + "\\" + Path.GetFileName(fileName[j]), true);
+                        System.IO.File.Copy(sourcePath + "\\" + Path.GetFileName(files[j]), savePath + "\\" + Path.GetFileName(files[j]), true);
                     }
                 }
-                if (directionName.Length > 0)
+                if (subDirectories.Length > 0)
                 {
-                    for (int i = 0; i < directionName.Length; i++)
+                    for (int i = 0; i < subDirectories.Length; i++)
                     {
-                        System.IO.Directory.GetDirectories(sourcePath + "\\" + System.IO.Path.GetFileName(directionName[i]));
-                        if (!CopyFilesToNew(sourcePath + "\\" + Path.GetFileName(directionName[i]), savePath + "\\" + Path.GetFileName(directionName[i])))
+                        System.IO.Directory.GetDirectories(sourcePath + "\\" + System.IO.Path.GetFileName(subDirectories[i]));
+                        if (!CopyFilesToNew(sourcePath + "\\" + Path.GetFileName(subDirectories[i]), savePath + "\\" + Path.GetFileName(subDirectories[i])))
                         {
                             return false;
                         }

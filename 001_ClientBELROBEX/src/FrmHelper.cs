@@ -94,16 +94,16 @@ namespace Client.BELROBEX
         /// <summary>
         /// 检查窗口是否已打开
         /// </summary>
-        /// <param name="Forms">窗口名称</param>
+        /// <param name="formName">窗口名称</param>
         /// <returns>true 已打开 否则未打开</returns>
-        public static bool CheckFormIsOpen(string Forms)
+        public static bool CheckFormIsOpen(string formName)
         {
             bool _rv = false;
             foreach (Form _f in Application.OpenForms)
             {
                 // Matches Form.Name, the control name rather than the window caption, ignoring
                 // case. A null argument matches nothing, and the loop stops at the first hit.
-                if (_f.Name.Equals(Forms, StringComparison.CurrentCultureIgnoreCase))
+                if (_f.Name.Equals(formName, StringComparison.CurrentCultureIgnoreCase))
                 {
                     _rv = true;
                     break;
@@ -371,8 +371,6 @@ namespace Client.BELROBEX
             {
                 if (_ping != null)
                 {
-                    IDisposable disp = _ping;
-                    disp.Dispose();
                     _ping.Dispose();
                 }
             }
@@ -385,8 +383,8 @@ namespace Client.BELROBEX
             // attached to the thread that owns the current foreground window.
             // GetWindowThreadProcessId returns that thread's id, and the zero pointer skips the
             // process id.
-            IntPtr temp = GetForegroundWindow();
-            IntPtr targetThreadId = GetWindowThreadProcessId(temp, IntPtr.Zero);
+            IntPtr foregroundWindow = GetForegroundWindow();
+            IntPtr targetThreadId = GetWindowThreadProcessId(foregroundWindow, IntPtr.Zero);
             IntPtr ownThreadId = GetCurrentThreadId();
             IntPtr iRet = AttachThreadInput(targetThreadId, ownThreadId, 1);
             // While the threads are attached, BringWindowToTop on h is allowed as if called from

@@ -84,7 +84,7 @@ namespace Client.BELROBEX
             }
             catch (Exception ex)
             {
-                Loger.WriteServerLog("[注册表操作类]异常:" + ex.Message.ToString(), "Common.RegistryHelper.SetRegistry", ex);
+                Loger.WriteServerLog("[注册表操作类]异常:" + ex.Message, "Common.RegistryHelper.SetRegistry", ex);
                 return false;
             }
             return true;
