@@ -333,7 +333,6 @@ namespace Client.BELROBEX.Forms
                     breader.XmlResolver = null;
                     bdt.ReadXml(breader);
 
-                    ResponsePacket resultNew = new ResponsePacket();
                     byte[] src = new byte[0];
                     if (dt != null && dt.Rows.Count > 0)
                     {
@@ -475,7 +474,7 @@ namespace Client.BELROBEX.Forms
 
         private void PrintBill_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == 27)
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 Dispose();
             }

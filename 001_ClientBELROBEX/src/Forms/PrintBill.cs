@@ -257,7 +257,7 @@ namespace Client.BELROBEX.Forms
         /// </summary>
         private void PrintBill_Load(object sender, EventArgs e)
         {
-            Boolean tbPrint = false;
+            Boolean printButtonFound = false;
             ButtonItem newPrint = new ButtonItem();
             foreach (BaseItem item in this.stiViewerControl1.ToolBar.Items)
             {
@@ -279,13 +279,13 @@ namespace Client.BELROBEX.Forms
                             this.PrintCountAdd();
                         }
                     };
-                    tbPrint = true;
+                    printButtonFound = true;
                     break;
                 }
             }
             // Removal and insertion happen only when the original button was found, so a toolbar
             // without tbPrint keeps its default layout.
-            if (tbPrint)
+            if (printButtonFound)
             {
                 this.stiViewerControl1.ToolBar.Items.Remove("tbPrint");
                 newPrint.Enabled = true;
@@ -353,7 +353,7 @@ namespace Client.BELROBEX.Forms
                 if (IsRdlcPrint == 2)
                 {
                     rp = new BLLPrint().GetPrintInfoByNewMethods(DictionaryArgs);//新的获取打印数据的方法
-                    if (!(rp.State == 1))
+                    if (!(rp.State == ResultState.Success))
                     {
                         MessageBox.Show(rp.Message);
                         Close();
@@ -422,7 +422,7 @@ namespace Client.BELROBEX.Forms
                     {
                         rp = new BLLPrint().GetPrintInfo(BillType, BillId, RdlcId, string.Empty, IsView, ParameterId);
                     }
-                    if (!(rp.State == 1))
+                    if (!(rp.State == ResultState.Success))
                     {
                         MessageBox.Show(rp.Message);
                         Close();
@@ -484,7 +484,7 @@ namespace Client.BELROBEX.Forms
 
                             for (int i = 1; i < dataset.Tables.Count; i++)
                             {
-                                report.RegData("Datatable_Report" + i, (DataTable)dataset.Tables[i]);
+                                report.RegData("Datatable_Report" + i, dataset.Tables[i]);
                             }
                         }
                     }
@@ -585,7 +585,7 @@ namespace Client.BELROBEX.Forms
                     , _c.ToInt(DictionaryUtil.Get<string>(DictionaryArgs, "id")), _c.ToInt(DictionaryUtil.Get<string>(DictionaryArgs, "userid"))
                     , _c.ToInt(IsView));
                 // isPintNumber is set to 1 only when the update reports state 1.
-                if (rp.State == 1)
+                if (rp.State == ResultState.Success)
                 {
                     DictionaryArgs["isPintNumber"] = "1";
                 }
@@ -657,7 +657,7 @@ namespace Client.BELROBEX.Forms
         private void PrintBill_KeyPress(object sender, KeyPressEventArgs e)
         {
             // KeyPreview lets this handler see Esc (char 27) even when the viewer has focus.
-            if (e.KeyChar == 27) //ESC
+            if (e.KeyChar == (char)Keys.Escape)
             {
                 this.Dispose();
             }
@@ -723,9 +723,9 @@ namespace Client.BELROBEX.Forms
         }
         private System.ComponentModel.IContainer components = null;
         /// <summary>
-        /// r counts ticks; it numbers each line, picks the host and stops the timer.
+        /// tickCount counts ticks; it numbers each line, picks the host and stops the timer.
         /// </summary>
-        int r = 0;
+        int tickCount = 0;
         public FrmPing()
         {
             InitializeComponent();
@@ -746,20 +746,20 @@ namespace Client.BELROBEX.Forms
             try
             {
                 // Ticks 0 to 19 ping the loopback address and later ticks ping the login server,
-                // so r=20 is the first remote ping.
-                string host = this.r < 20 ? "127.0.0.1" : "login.service.example";
+                // so tickCount=20 is the first remote ping.
+                string host = this.tickCount < 20 ? "127.0.0.1" : "login.service.example";
                 var p = FrmHelper.Ping(host);
                 // Success lines show the two-digit tick, host, reply size, round-trip time and
                 // TTL, while failures show only the tick and status. New text goes in front, so
                 // the newest line is on top.
                 if (p.Status == System.Net.NetworkInformation.IPStatus.Success)
-                    txtPing.Text = string.Format("{4}.来自 {0} 的回复：字节={1} 时间={2} TTL={3}\r\n", host, p.Buffer.Length, p.RoundtripTime, p.Options.Ttl, this.r.ToString("00")) + this.txtPing.Text.Trim();
+                    txtPing.Text = string.Format("{4}.来自 {0} 的回复：字节={1} 时间={2} TTL={3}\r\n", host, p.Buffer.Length, p.RoundtripTime, p.Options.Ttl, this.tickCount.ToString("00")) + this.txtPing.Text.Trim();
                 else
-                    this.txtPing.Text = string.Format("{0}.{1}", this.r.ToString("00"), p.Status.ToString() + "\r\n") + txtPing.Text;
-                // On the tick with r=40 the counter reaches 41 and the timer is disabled, giving
+                    this.txtPing.Text = string.Format("{0}.{1}", this.tickCount.ToString("00"), p.Status.ToString() + "\r\n") + txtPing.Text;
+                // On the tick with tickCount=40 the counter reaches 41 and the timer is disabled, giving
                 // 41 lines: 20 local and 21 remote.
-                this.r++;
-                if (this.r > 40)
+                this.tickCount++;
+                if (this.tickCount > 40)
                 {
                     System.Timers.Timer tt = sender as System.Timers.Timer;
                     tt.Enabled = false;

@@ -47,13 +47,13 @@ namespace Client.BELROBEX.Forms
                     // IsView 4 only takes this route when BillName is set; with an empty BillName
                     // it falls through to GetPrintInfo, and the report branch below then uses the
                     // "ds" layout as well.
-                    packet = new BLLPrint().GetPrintInfoByNewMethods(new Dictionary<string, string> { { "FlagId", BillType }, { "billType", BillName }, { "isView", IsView.ToString() }, { "id", BillId }, { "rdlcid", RdlcId } });
+                    packet = new BLLPrint().GetPrintInfoByNewMethods(new Dictionary<string, string> { { "FlagId", BillType }, { "billType", BillName }, { "isView", IsView }, { "id", BillId }, { "rdlcid", RdlcId } });
                 }
                 else
                 {
                     if (_c.ToInt(IsView) == 3)
                     {
-                        packet = new BLLPrint().GetPrintInfoByNew(BillType, Action, IsView.ToString(), BillId,RdlcId);
+                        packet = new BLLPrint().GetPrintInfoByNew(BillType, Action, IsView, BillId,RdlcId);
                     }
                     else
                     {
@@ -99,23 +99,23 @@ namespace Client.BELROBEX.Forms
                     {
                         if (ds.Tables["Style"].Rows.Count > 0)
                         {
-                            DataRow rows = ds.Tables["Style"].Rows[0];
-                            if (!string.IsNullOrEmpty(_c.IfNull(rows["headerdata"])))
+                            DataRow styleRow = ds.Tables["Style"].Rows[0];
+                            if (!string.IsNullOrEmpty(_c.IfNull(styleRow["headerdata"])))
                             {
                                 // Each table is copied before registering so it can be removed
                                 // from ds, and the removal stops the same table from being
                                 // registered again under its default name by RegData(ds) below.
-                                report.RegData(_c.IfNull(rows["headerdata"]), ds.Tables["Table1"].Copy());
+                                report.RegData(_c.IfNull(styleRow["headerdata"]), ds.Tables["Table1"].Copy());
                                 ds.Tables.Remove("Table1");
                             }
-                            if (!string.IsNullOrEmpty(_c.IfNull(rows["bodydata"])))
+                            if (!string.IsNullOrEmpty(_c.IfNull(styleRow["bodydata"])))
                             {
-                                report.RegData(_c.IfNull(rows["bodydata"]), ds.Tables["Table"].Copy());
+                                report.RegData(_c.IfNull(styleRow["bodydata"]), ds.Tables["Table"].Copy());
                                 ds.Tables.Remove("Table");
                             }
-                            if (!string.IsNullOrEmpty(_c.IfNull(rows["childname"])))
+                            if (!string.IsNullOrEmpty(_c.IfNull(styleRow["childname"])))
                             {
-                                report.RegData(_c.IfNull(rows["childname"]), ds.Tables["Table2"].Copy());
+                                report.RegData(_c.IfNull(styleRow["childname"]), ds.Tables["Table2"].Copy());
                                 ds.Tables.Remove("Table2");
                             }
                         }
@@ -190,8 +190,7 @@ namespace Client.BELROBEX.Forms
                     // After a first save the result holds the new template id with a "1:" prefix,
                     // e.g. "1:57" gives "57"; switching Action to "edit" makes the next save
                     // update that record instead of adding another.
-                    string style = _c.IfNull(packet.GetResultItemValue("result")).Replace("1:", "").Trim();
-                    RdlcId = style;
+                    RdlcId = _c.IfNull(packet.GetResultItemValue("result")).Replace("1:", "").Trim();
                     Action = "edit";
                 }
 
@@ -205,7 +204,6 @@ namespace Client.BELROBEX.Forms
             if (fileData.Length > 0)
             {
 
-                string code = string.Empty;
                 // The local copy is named "<BillType>-<RdlcId>.mrt", e.g. "SO-57.mrt", under
                 // ReportStyle beside the executable.
                 string filename = string.Format("{0}-{1}.mrt", BillType.Trim(), RdlcId.Trim());
@@ -224,9 +222,8 @@ namespace Client.BELROBEX.Forms
                 ms = null;
                 fop = null;
                 System.IO.FileInfo fileinfo = new System.IO.FileInfo(savePath);
-                DateTime time = DateTime.Now;
                 // The creation time is reset to now on every save.
-                fileinfo.CreationTime = time;
+                fileinfo.CreationTime = DateTime.Now;
             }
         }
 

@@ -16,9 +16,9 @@ namespace Client.BELROBEX.Forms
             InitializeComponent();
             // The combo is filled before it is hidden, so PrinterName can still resolve a printer
             // chosen in code.
-            foreach (string str in System.Drawing.Printing.PrinterSettings.InstalledPrinters)
+            foreach (string printer in System.Drawing.Printing.PrinterSettings.InstalledPrinters)
             {
-                cbPrinterName.Items.Add(str);
+                cbPrinterName.Items.Add(printer);
             }
             lbPrint.Visible = false;
             cbPrinterName.Visible = false;
