@@ -54,7 +54,7 @@ namespace Client.BELROBEX.BLL
                 actionUrl = AppUtil.PrintReportSoaUrl;
             }
 
-            string chainid = dic.ContainsKey("_ccd") ? new Security().Decode((dic["_ccd"] ?? "")).ToString() : "";
+            string chainid = dic.ContainsKey("_ccd") ? new Security().Decode(dic["_ccd"] ?? "") : "";
 
             BelreMexERPServerCaller belremexServer = new BelreMexERPServerCaller(AppUtil.RentId, actionUrl);
             //构建请求对象,action为请求后台的方法名，如果请求多个参数，以;隔开，第一个参数为与后台约定的方法名
@@ -151,7 +151,6 @@ namespace Client.BELROBEX.BLL
                 //响应结果
                 if (response.State > 0)
                 {
-                    string date = response.GetStringItemValue("date");
                     now = response.GetStringItemValue("date");
                 }
             }

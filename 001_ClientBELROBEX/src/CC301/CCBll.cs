@@ -24,21 +24,21 @@ namespace Client.BELROBEX.CC301
         public static DataTable GetCustomerInfo(string phone, int rentId, int chainId, int userId, ref string userName)
         {
             userName = string.Empty;
-            BelreMexERPServerCaller cbll = new BelreMexERPServerCaller(rentId,AppUtil.BarCodeSoaUrl);
+            BelreMexERPServerCaller caller = new BelreMexERPServerCaller(rentId,AppUtil.BarCodeSoaUrl);
             RequestPacket rp = new RequestPacket("CustomerAction.GetCustomerAndLinkman");
             rp.SetParameter("rentId", rentId);
             rp.SetParameter("chainId", chainId);
             rp.SetParameter("phone", phone);
             rp.SetParameter("userId",userId);
-            ResponsePacket res = cbll.Entrance(rp);
+            ResponsePacket res = caller.Entrance(rp);
             // A failed call or an empty customer table returns null, but userName can still be set
             // from the users table, so the two results are independent.
             if (res.State> 0)
             {
-                DataTable dt1 = res.GetResultItemValue("users") as DataTable;
-                if (dt1 != null && dt1.Rows.Count > 0)
+                DataTable users = res.GetResultItemValue("users") as DataTable;
+                if (users != null && users.Rows.Count > 0)
                 {
-                    userName = dt1.Rows[0]["username"].IfNull();
+                    userName = users.Rows[0]["username"].IfNull();
                 }
                 DataTable dt = res.GetResultItemValue("table") as DataTable;
                 if (dt != null && dt.Rows.Count > 0)
@@ -129,8 +129,8 @@ namespace Client.BELROBEX.CC301
         {
             try
             {
-                string safe = string.Format(@"select count(1) c from SoundList");
-                return DBer.ExecuteScalar(safe).ToInt();
+                string sql = @"select count(1) c from SoundList";
+                return DBer.ExecuteScalar(sql).ToInt();
             }
             catch (Exception ex)
             {
@@ -148,7 +148,7 @@ namespace Client.BELROBEX.CC301
 
         public static bool SoundRecordSave(Dictionary<string, string> dic)
         {
-            EPCServerCaller ab = new EPCServerCaller();
+            EPCServerCaller caller = new EPCServerCaller();
             RequestPacket rp = new RequestPacket("DataCoreAction.AddSoundRecord");
             rp.SetParameter("rentId", dic["rentid"].ToInt());
             rp.SetParameter("chainId", dic["chainId"].ToInt());
@@ -166,11 +166,11 @@ namespace Client.BELROBEX.CC301
             rp.SetParameter("userid", dic["userid"].ToInt());
             rp.SetParameter("username", dic["username"].IfNull());
             rp.SetParameter("state", dic["state"].IfNull());
-            ResponsePacket res = ab.Entrance(rp);
+            ResponsePacket res = caller.Entrance(rp);
             Loger.WriteLog("保存语音记录到线上response:" + JsonUtil.ObjectToJson(res));
             // Only a state of exactly 1 counts as saved, unlike GetCustomerInfo, which accepts any
             // positive state.
-            return res.State == 1;
+            return res.State == ResultState.Success;
         }
       
 
@@ -219,8 +219,8 @@ namespace Client.BELROBEX.CC301
             {
                 Uploading = 1;
                 try {
-                    string safe = string.Format(@"select * from SoundList where UPSTATE=0");
-                    DataTable dt = DBer.ExecuteDatable(safe);
+                    string sql = @"select * from SoundList where UPSTATE=0";
+                    DataTable dt = DBer.ExecuteDatable(sql);
                     if (dt != null && dt.Rows.Count > 0)
                     {
                         string local = string.Empty;
@@ -263,8 +263,7 @@ namespace Client.BELROBEX.CC301
                             dic["userid"] = row["USERID"].IfNull();
                             dic["username"] = row["USERNAME"].IfNull();
                             dic["state"] = row["STATE"].IfNull();
-                            bool issucc = SoundRecordSave(dic);
-                            if (issucc)
+                            if (SoundRecordSave(dic))
                             {
                                 //回写结果状态
                                 Loger.WriteLog("回写:"+row["NGUID"].IfNull()+","+time);

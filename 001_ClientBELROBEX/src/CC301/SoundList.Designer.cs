@@ -80,7 +80,7 @@ namespace Client.BELROBEX.CC301
             this.Pager1.RecordCount = 0;
             this.Pager1.Size = new System.Drawing.Size(565, 24);
             this.Pager1.TabIndex = 1;
-            this.Pager1.PageChanged += new Client.BELROBEX.Controls.PageChangedEventHandler(this.winFormPager1_PageChanged);
+            this.Pager1.PageChanged += new Client.BELROBEX.Controls.PageChangedEventHandler(this.Pager1_PageChanged);
             // 
             // cname
             // 

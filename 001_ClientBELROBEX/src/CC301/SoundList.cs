@@ -88,8 +88,7 @@ namespace Client.BELROBEX.CC301
             if (dt != null && dt.Rows.Count > 0)
             {
                 // statename is added on the client: a state of 1 shows "是", any other value "否".
-                DataColumn dcol = new DataColumn("statename", typeof(String));
-                dt.Columns.Add(dcol);
+                dt.Columns.Add(new DataColumn("statename", typeof(String)));
                 foreach (DataRow dr in dt.Rows)
                 {
                     if (XFrame.Util._c.ToInt(dr["state"]) == 1)
@@ -125,7 +124,7 @@ namespace Client.BELROBEX.CC301
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void winFormPager1_PageChanged(object sender, EventArgs e)
+        void Pager1_PageChanged(object sender, EventArgs e)
         {
             DatasBind();
         }

@@ -41,13 +41,13 @@ namespace Client.BELROBEX.Forms
 
             // tabledata is a JSON array of Key/Value objects; only the "rdlcstyle" entry is kept.
             var tablejson = JToken.Parse(tabledata);
-            foreach (JToken key in tablejson)
+            foreach (JToken entry in tablejson)
             {
-                var column = key.Value<string>("Key");
+                var column = entry.Value<string>("Key");
                 switch (column)
                 {
                     case "rdlcstyle":
-                        this.rdlcstyle = key.Value<string>("Value");
+                        this.rdlcstyle = entry.Value<string>("Value");
                         break;
                     default:
                         break;
@@ -122,14 +122,14 @@ namespace Client.BELROBEX.Forms
         public void Bindata()
         {
             StringReader reader = null;
-            XmlTextReader reader2 = null;
+            XmlTextReader xmlReader = null;
             var dt = new DataTable();
 
             // rdlcstyle must hold XML that DataTable.ReadXml can read; if it is null, StringReader
             // throws before the grid loads.
             reader = new StringReader(rdlcstyle);
-            reader2 = new XmlTextReader(reader);
-            dt.ReadXml(reader2);
+            xmlReader = new XmlTextReader(reader);
+            dt.ReadXml(xmlReader);
             // 页面传来的 rdlcstyle 只用于首次显示；之后的刷新(增删改后)从服务端重取样式列表
             if (IsBound)
             {
@@ -525,8 +525,7 @@ namespace Client.BELROBEX.Forms
             bool rst = true;
             // A return of 0 means the token check failed; the form closes and the list is never
             // loaded.
-            int f = new BLLBarCode().CheckUserByToken(this.CurrentFrmArgs);
-            if (f == 0)
+            if (new BLLBarCode().CheckUserByToken(this.CurrentFrmArgs) == 0)
             {
                 rst = false;
                 MessageBox.Show("验证失败，请重试？");

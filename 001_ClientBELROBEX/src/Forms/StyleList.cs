@@ -204,25 +204,25 @@ namespace Client.BELROBEX.Forms
                 return;
             }
             string reportid = string.Empty;
-            string rentid = string.Empty;
+            string ownertype = string.Empty;
             int currentindex = 0;
             if (dGridView.SelectedRows.Count == 0)
             {
                 reportid = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[0].Value);
-                rentid = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[3].Value).Trim();
+                ownertype = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[3].Value).Trim();
                 currentindex = dGridView.CurrentCell.OwningRow.Index;
             }
             else
             {
                 reportid = _c.IfNull(dGridView.SelectedRows[0].Cells[0].Value);
-                rentid = _c.IfNull(dGridView.SelectedRows[0].Cells[3].Value).Trim();
+                ownertype = _c.IfNull(dGridView.SelectedRows[0].Cells[3].Value).Trim();
                 currentindex = dGridView.SelectedRows[0].Index;
             }
 
             // The category column holds display text, so system layouts are recognised by the text
             // "系统样式"; changing the label in Bindata must be matched here and in the other
             // handlers.
-            if (!string.IsNullOrEmpty(rentid) && rentid.Equals("系统样式", StringComparison.CurrentCultureIgnoreCase))
+            if (!string.IsNullOrEmpty(ownertype) && ownertype.Equals("系统样式", StringComparison.CurrentCultureIgnoreCase))
             {
                 MessageBox.Show("系统样式不允许删除！");
                 return;
@@ -274,16 +274,16 @@ namespace Client.BELROBEX.Forms
                 return;
             }
             string reportid = string.Empty;
-            string rentid = string.Empty;
+            string ownertype = string.Empty;
             if (dGridView.SelectedRows.Count == 0)
             {
                 reportid = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[0].Value);
-                rentid = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[3].Value).Trim();
+                ownertype = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[3].Value).Trim();
             }
             else
             {
                 reportid = _c.IfNull(dGridView.SelectedRows[0].Cells[0].Value);
-                rentid = _c.IfNull(dGridView.SelectedRows[0].Cells[3].Value).Trim();
+                ownertype = _c.IfNull(dGridView.SelectedRows[0].Cells[3].Value).Trim();
             }
             
             if (string.IsNullOrEmpty(reportid.Trim()))
@@ -292,7 +292,7 @@ namespace Client.BELROBEX.Forms
                 return;
             }
 
-            if (!string.IsNullOrEmpty(rentid) && rentid.Equals("系统样式", StringComparison.CurrentCultureIgnoreCase))
+            if (!string.IsNullOrEmpty(ownertype) && ownertype.Equals("系统样式", StringComparison.CurrentCultureIgnoreCase))
             {
                 MessageBox.Show("系统样式不允许编辑修改！");
                 return;
@@ -324,7 +324,7 @@ namespace Client.BELROBEX.Forms
                 return;
             }
             string reportid = string.Empty;
-            string rentid = string.Empty;
+            string ownertype = string.Empty;
             string reportname = string.Empty;
             string reportdefault = string.Empty;
             string printername = string.Empty;
@@ -333,7 +333,7 @@ namespace Client.BELROBEX.Forms
                 reportid = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[0].Value);
                 reportname = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[1].Value);
                 reportdefault = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[2].Value);
-                rentid = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[3].Value).Trim();
+                ownertype = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[3].Value).Trim();
                 if (HasPrinterNameColumn)
                 {
                     // The printer name is read from the bound DataRowView by column name, because
@@ -346,7 +346,7 @@ namespace Client.BELROBEX.Forms
                 reportid = _c.IfNull(dGridView.SelectedRows[0].Cells[0].Value);
                 reportname = _c.IfNull(dGridView.SelectedRows[0].Cells[1].Value);
                 reportdefault = _c.IfNull(dGridView.SelectedRows[0].Cells[2].Value);
-                rentid = _c.IfNull(dGridView.SelectedRows[0].Cells[3].Value).Trim();
+                ownertype = _c.IfNull(dGridView.SelectedRows[0].Cells[3].Value).Trim();
                 if (HasPrinterNameColumn)
                 {
                     printername = _c.IfNull((dGridView.SelectedRows[0].DataBoundItem as DataRowView)["默认打印机"]);
@@ -358,7 +358,7 @@ namespace Client.BELROBEX.Forms
                 MessageBox.Show("编号不存在！");
                 return;
             }
-            if (!string.IsNullOrEmpty(rentid) && rentid.Equals("系统样式", StringComparison.CurrentCultureIgnoreCase))
+            if (!string.IsNullOrEmpty(ownertype) && ownertype.Equals("系统样式", StringComparison.CurrentCultureIgnoreCase))
             { 
                 MessageBox.Show("系统样式不允许编辑！");
                 return;
@@ -496,8 +496,7 @@ namespace Client.BELROBEX.Forms
         private void StyleList_Load(object sender, EventArgs e)
         {
             // A result of 0 means the token failed; the window closes before any data is loaded.
-            int CheckUser = new BLLBarCode().CheckUserByToken(CurrentFrmArgs);
-            if (CheckUser == 0)
+            if (new BLLBarCode().CheckUserByToken(CurrentFrmArgs) == 0)
             {
                 MessageBox.Show("验证失败，请重试？");
                 this.Close();
@@ -520,7 +519,7 @@ namespace Client.BELROBEX.Forms
                 return;
             }
             int reportid = 0;
-            string rentid = string.Empty;
+            string ownertype = string.Empty;
             string reportname = string.Empty;
             string reportdefault = string.Empty;
             string printdefault = string.Empty;
@@ -530,7 +529,7 @@ namespace Client.BELROBEX.Forms
                 reportid = _c.ToInt(dGridView.CurrentCell.OwningRow.Cells[0].Value);
                 reportname = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[1].Value);
                 reportdefault = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[2].Value);
-                rentid = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[3].Value).Trim();
+                ownertype = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[3].Value).Trim();
                 if (HasPrinterNameColumn)
                 {
                     printdefault = _c.IfNull((dGridView.CurrentCell.OwningRow.DataBoundItem as DataRowView)["默认打印机"]);
@@ -542,7 +541,7 @@ namespace Client.BELROBEX.Forms
                 reportid = _c.ToInt(dGridView.SelectedRows[0].Cells[0].Value);
                 reportname = _c.IfNull(dGridView.SelectedRows[0].Cells[1].Value);
                 reportdefault = _c.IfNull(dGridView.SelectedRows[0].Cells[2].Value);
-                rentid = _c.IfNull(dGridView.SelectedRows[0].Cells[3].Value).Trim();
+                ownertype = _c.IfNull(dGridView.SelectedRows[0].Cells[3].Value).Trim();
                 if (HasPrinterNameColumn)
                 {
                     printdefault = _c.IfNull((dGridView.SelectedRows[0].DataBoundItem as DataRowView)["默认打印机"]);
@@ -558,7 +557,7 @@ namespace Client.BELROBEX.Forms
                 return;
             }
 
-            if (!string.IsNullOrEmpty(rentid) && rentid.Equals("系统样式", StringComparison.CurrentCultureIgnoreCase))
+            if (!string.IsNullOrEmpty(ownertype) && ownertype.Equals("系统样式", StringComparison.CurrentCultureIgnoreCase))
             {
                 MessageBox.Show("系统样式不允许编辑！");
                 return;
@@ -596,7 +595,7 @@ namespace Client.BELROBEX.Forms
                 return;
             }
             int reportid = 0;
-            string rentid = string.Empty;
+            string ownertype = string.Empty;
             string reportname = string.Empty;
             string reportdefault = string.Empty;
             string printdefault = string.Empty;
@@ -606,7 +605,7 @@ namespace Client.BELROBEX.Forms
                 reportid = _c.ToInt(dGridView.CurrentCell.OwningRow.Cells[0].Value);
                 reportname = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[1].Value);
                 reportdefault = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[2].Value);
-                rentid = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[3].Value).Trim();
+                ownertype = _c.IfNull(dGridView.CurrentCell.OwningRow.Cells[3].Value).Trim();
                 if (HasPrinterNameColumn)
                 {
                     printdefault = _c.IfNull((dGridView.CurrentCell.OwningRow.DataBoundItem as DataRowView)["默认打印机"]);
@@ -618,7 +617,7 @@ namespace Client.BELROBEX.Forms
                 reportid = _c.ToInt(dGridView.SelectedRows[0].Cells[0].Value);
                 reportname = _c.IfNull(dGridView.SelectedRows[0].Cells[1].Value);
                 reportdefault = _c.IfNull(dGridView.SelectedRows[0].Cells[2].Value);
-                rentid = _c.IfNull(dGridView.SelectedRows[0].Cells[3].Value).Trim();
+                ownertype = _c.IfNull(dGridView.SelectedRows[0].Cells[3].Value).Trim();
                 if (HasPrinterNameColumn)
                 {
                     printdefault = _c.IfNull((dGridView.SelectedRows[0].DataBoundItem as DataRowView)["默认打印机"]);
