@@ -153,8 +153,6 @@ namespace JalnoVan
                             }
                         }
 
-                        string aaa = "";
-
                         //客户订单
                         if (!string.IsNullOrEmpty(docType))
                         {
@@ -215,9 +213,7 @@ namespace JalnoVan
                             titles += "到账金额" + money_total_str;
                         }
                         title2 += " " + money_total_str;
-                        aaa = preOnChain + title2;
                         string Message = preOnChain + Environment.NewLine + Environment.NewLine + title2 + Environment.NewLine + Environment.NewLine + " 客户：" + customer + (!string.IsNullOrEmpty(salesman) ? Environment.NewLine + Environment.NewLine + salesman : string.Empty);
-                        aaa = preOnChain + title2;
                         if (OnReceiveEvent != null)
                             OnReceiveEvent(Message + "&_&" + titles + "&_&" + speechDomain);
                     }

@@ -15,7 +15,7 @@ namespace JalnoVan
         public event DelegateLog OnLog = null;
         WebSocketServer server = null;
         private List<IWebSocketConnection> _sockets;
-        private bool flag = false;
+        private bool openState = false;
         public PrintServer()
         {
             server = new WebSocketServer("ws://0.0.0.0:16660", false);
@@ -26,8 +26,8 @@ namespace JalnoVan
         }
         public bool OpenState
         {
-            get { return flag; }
-            set { flag = value; }
+            get { return openState; }
+            set { openState = value; }
         }
         public List<IWebSocketConnection> Sockets
         {

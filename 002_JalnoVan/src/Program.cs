@@ -75,8 +75,8 @@ namespace JalnoVan
                     // Reached only when use.start.url is 1; the name match for qpyunBro ignores
                     // case, and finding one such process skips both the update and the login page.
                     bool isexists = false;
-                    Process[] pcess2 = System.Diagnostics.Process.GetProcessesByName("qpyunBro");
-                    foreach (Process p in pcess2)
+                    Process[] browserProcesses = System.Diagnostics.Process.GetProcessesByName("qpyunBro");
+                    foreach (Process p in browserProcesses)
                     {
                         if (p.ProcessName.Equals("qpyunBro", StringComparison.CurrentCultureIgnoreCase))
                         {
@@ -238,7 +238,7 @@ namespace JalnoVan
                 // the difference.
                 DateTime dateTimeUtc = DateTime.UtcNow;
 
-                string urlLogin = string.Format("https://login.example/Api/GetDateTimeNow");
+                string urlLogin = "https://login.example/Api/GetDateTimeNow";
                 string str = HttpHelper.GetResponStr(urlLogin);
                 if (!string.IsNullOrEmpty(str))
                 {
@@ -256,7 +256,7 @@ namespace JalnoVan
                         // DateHelper.SetLocalTime receives both the UTC time and the server text.
                         if (dateTimeNow > dateTimeUtc.AddSeconds(3) || dateTimeNow < dateTimeUtc.AddSeconds(-3))
                         {
-                            DateHelper.SetLocalTime(dateTimeUtc, now.ToString());
+                            DateHelper.SetLocalTime(dateTimeUtc, now);
                         }
                     }
                 }
