@@ -756,8 +756,8 @@ namespace Client.BELROBEX.Forms
                     txtPing.Text = string.Format("{4}.来自 {0} 的回复：字节={1} 时间={2} TTL={3}\r\n", host, p.Buffer.Length, p.RoundtripTime, p.Options.Ttl, this.tickCount.ToString("00")) + this.txtPing.Text.Trim();
                 else
                     this.txtPing.Text = string.Format("{0}.{1}", this.tickCount.ToString("00"), p.Status.ToString() + "\r\n") + txtPing.Text;
-                // On the tick with tickCount=40 the counter reaches 41 and the timer is disabled, giving
-                // 41 lines: 20 local and 21 remote.
+                // On the tick with tickCount=40 the counter reaches 41 and the timer is disabled,
+                // giving 41 lines: 20 local and 21 remote.
                 this.tickCount++;
                 if (this.tickCount > 40)
                 {
